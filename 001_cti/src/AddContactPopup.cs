@@ -907,11 +907,10 @@ namespace cti
             contact.relationship = "";
 
 
-            if (!this.textBoxOtherInfo.Text.Equals(Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number")))
+            if (!this.textBoxFaxNumber.Text.Equals(Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number")))
                 contact.fax = checkValidTextBoxText("N°Fax", this.textBoxFaxNumber.Text);
             else
                 contact.fax = "";
-            contact.fax = "";
 
             if (!this.textBoxOtherNumber.Text.Equals(Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number")))
                 contact.telephone_other = checkValidTextBoxText("Autre N°", this.textBoxOtherNumber.Text);

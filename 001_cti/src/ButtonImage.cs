@@ -1,6 +1,6 @@
 using cti.Entity;
 using mcms.WebServices;
-using mcms.WindowsApi;
+using static mcms.WindowsApi;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

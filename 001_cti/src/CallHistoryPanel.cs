@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.VisualBasic;
-using Softphone.Utilities.Sip;
 
 namespace cti
 {
@@ -842,7 +841,7 @@ namespace cti
 
             /// <summary>
             /// Clicking an unseen missed call lowers the badge by one and marks only this call as
-            /// seen on the server. in_call_info.seen is not changed here.
+            /// seen, here and on the server.
             /// </summary>
             private void Grid_content_MouseDown(object sender, MouseEventArgs e)
             {
@@ -855,6 +854,7 @@ namespace cti
                     set_to_seen();
                     tmp.Add(in_call_info.id);
                     Tools.Inst.jmcms.web_services.mark_as_seen_incoming_call(tmp);
+                    in_call_info.seen = true;
 
 
                 }

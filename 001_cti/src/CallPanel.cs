@@ -1,5 +1,5 @@
 using log4net;
-using mcms.WindowsApi;
+using static mcms.WindowsApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -819,7 +819,7 @@ namespace cti
                 int unseen_incoming_fax = 0;
                 incoming_fax.ForEach(item =>
                 {
-                    if (item.seen == false && item.state.Equals("noanswer"))
+                    if (item.seen == false && item.recycled_date.Substring(item.recycled_date.Length - 8, 8).Equals("00:00:00"))
                     {
                         ++unseen_incoming_fax;
                     }
@@ -880,17 +880,17 @@ namespace cti
                 {
                     if (state_sort_col == state_col.ascending)
                     {
-                        lst_outgoing_fax.Sort((a, b) => a.out_fax_info.dst_number.CompareTo(b.out_fax_info.dst_number));
+                        lst_outgoing_fax.Sort((a, b) => a.out_fax_info.src_number.CompareTo(b.out_fax_info.src_number));
                     }
                     else
                     {
-                        lst_outgoing_fax.Sort((a, b) => b.out_fax_info.dst_number.CompareTo(a.out_fax_info.dst_number));
+                        lst_outgoing_fax.Sort((a, b) => b.out_fax_info.src_number.CompareTo(a.out_fax_info.src_number));
                     }
                     refresh_outgoing_fax();
                 }
             }
 
-            void sort_dst_number(state_col state_sort_col)
+            void sort_pages(state_col state_sort_col)
             {
                 if (for_incoming)
                 {
@@ -918,8 +918,24 @@ namespace cti
                 }
             }
 
-            void sort_pages(state_col state_sort_col)
+            void sort_dst_number(state_col state_sort_col)
             {
+                if (for_incoming)
+                {
+                    if (state_sort_col == state_col.ascending)
+                        lst_incoming_fax.Sort((a, b) => string.Compare(a.in_fax_info.dst_number, b.in_fax_info.dst_number));
+                    else
+                        lst_incoming_fax.Sort((a, b) => string.Compare(b.in_fax_info.dst_number, a.in_fax_info.dst_number));
+                    refresh_incoming_fax();
+                }
+                else
+                {
+                    if (state_sort_col == state_col.ascending)
+                        lst_outgoing_fax.Sort((a, b) => string.Compare(a.out_fax_info.dst_number, b.out_fax_info.dst_number));
+                    else
+                        lst_outgoing_fax.Sort((a, b) => string.Compare(b.out_fax_info.dst_number, a.out_fax_info.dst_number));
+                    refresh_outgoing_fax();
+                }
             }
             void sort_state(state_col state_sort_col)
             {

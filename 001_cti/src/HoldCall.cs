@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using mcms.WindowsApi;
+using static mcms.WindowsApi;
 using System.Windows.Shapes;
 using System.Windows;
 using Image = System.Windows.Controls.Image;
@@ -129,6 +129,7 @@ namespace cti
             list_hold_call.ForEach(hold_call =>
             {
                 bool activCTI = Tools.Inst.get_telephone_activation();
+                object tag = (MainWindow.activCTI && activCTI) ? (object)hold_call.otherInfoNumber : hold_call.callId;
                 if (!dico_contact.ContainsKey(hold_call.callId))//Create a new contact and add it to the list, the list of the hold call will be display
                 {
 
@@ -202,13 +203,12 @@ namespace cti
                     else
                     {
                         
-                        // Remote mode tags transfer and close with the callId, and retrieve with
-                        // the number.
+                        // Remote mode tags retrieve, transfer and close with the callId.
                         if (MainWindow.hold_call.Count() + MainWindow.wait_call.Count() + MainWindow.active_call.Count() > 1 && MainWindow.active_call.Count() > 0)
                         {
                             if(MainWindow.active_call[0].state == CallInfo.State.eStreamsRunning)
                                 dico_contact.Add(hold_call.callId, new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
-                                        new ButtonImage("retrieve",on_click_retrieve, hold_call.otherInfoNumber),
+                                        new ButtonImage("retrieve",on_click_retrieve, hold_call.callId),
                                         
                                         new ButtonImage("transfer",on_click_transfer, hold_call.callId),
                                         new ButtonImage("close",on_click_close, hold_call.callId)
@@ -223,7 +223,7 @@ namespace cti
                         else
                         {
                             dico_contact.Add(hold_call.callId, new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
-                            new ButtonImage("retrieve",on_click_retrieve, hold_call.otherInfoNumber),
+                            new ButtonImage("retrieve",on_click_retrieve, hold_call.callId),
                             
                             new ButtonImage("close",on_click_close, hold_call.callId)
                     })));
@@ -245,8 +245,8 @@ namespace cti
                     {
                         Contact tmp = dico_contact[hold_call.callId];
                         // One or two buttons means transfer is missing. With a running active
-                        // call, the entry is rebuilt with retrieve, transfer and close, all tagged
-                        // with the number.
+                        // call, the entry is rebuilt with retrieve, transfer and close, tagged
+                        // as the mode wants.
                         if (tmp.get_gp_btn_img().nb_btn == 1 || tmp.get_gp_btn_img().nb_btn == 2)
                         {
 
@@ -264,9 +264,9 @@ namespace cti
                                 stack.Children.Remove(dico_contact[hold_call.callId].grid_content);
 
                                 dico_contact[hold_call.callId] = new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
-                                new ButtonImage("retrieve",on_click_retrieve, hold_call.otherInfoNumber),
-                                new ButtonImage("transfer",on_click_transfer, hold_call.otherInfoNumber),
-                                new ButtonImage("close",on_click_close, hold_call.otherInfoNumber)
+                                new ButtonImage("retrieve",on_click_retrieve, tag),
+                                new ButtonImage("transfer",on_click_transfer, tag),
+                                new ButtonImage("close",on_click_close, tag)
                                 }));
                                 stack.Children.Add(dico_contact[hold_call.callId].grid_content);
                             }
@@ -295,16 +295,16 @@ namespace cti
                                 if (hold_call.state == CallInfo.State.eStreamsRunning)
                                 {
                                     dico_contact[hold_call.callId] = new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
-                                    new ButtonImage("retrieve",on_click_retrieve, hold_call.otherInfoNumber),
-                                    new ButtonImage("transfer",on_click_transfer, hold_call.otherInfoNumber),
-                                    new ButtonImage("close",on_click_close, hold_call.otherInfoNumber)
+                                    new ButtonImage("retrieve",on_click_retrieve, tag),
+                                    new ButtonImage("transfer",on_click_transfer, tag),
+                                    new ButtonImage("close",on_click_close, tag)
                                 }));
                                 }
                                 else
                                 {
                                     dico_contact[hold_call.callId] = new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
 
-                                    new ButtonImage("close",on_click_close, hold_call.otherInfoNumber)
+                                    new ButtonImage("close",on_click_close, tag)
                                 }));
                                 }
                                     
@@ -319,7 +319,7 @@ namespace cti
                 else if(MainWindow.hold_call.Count() > 0 && MainWindow.active_call.Count() == 0)
                 {
                     Contact tmp = dico_contact[hold_call.callId];
-                    // This rebuild also tags both buttons with the number, whatever the mode.
+                    // This rebuild also tags both buttons as the mode wants.
                     if (tmp.get_gp_btn_img().nb_btn == 1 || tmp.get_gp_btn_img().nb_btn == 3)
                     {
 
@@ -337,8 +337,8 @@ namespace cti
                             stack.Children.Remove(dico_contact[hold_call.callId].grid_content);
 
                             dico_contact[hold_call.callId] = new Contact(name, "contact_profil", new GroupButtonImage(new List<ButtonImage>{
-                            new ButtonImage("retrieve",on_click_retrieve, hold_call.otherInfoNumber),
-                            new ButtonImage("close",on_click_close, hold_call.otherInfoNumber)
+                            new ButtonImage("retrieve",on_click_retrieve, tag),
+                            new ButtonImage("close",on_click_close, tag)
                             }));
                             stack.Children.Add(dico_contact[hold_call.callId].grid_content);
                         }
@@ -353,7 +353,7 @@ namespace cti
         /// <param name="tag">The callId of the call</param>
         public void on_click_retrieve(object tag)
         {
-            log.Debug("(HoldCall::on_click_retreive) eve my_line lineid [" + Tools.Inst.my_line_info.full_line_id_select + "] callid [" + (string)tag + "]");
+            log.Debug("(HoldCall::on_click_retreive) eve my_line lineid [" + Tools.Inst.my_line_info.full_line_id_select + "] callid [" + tag + "]");
 
           // The mode check matches the one in manage_list_hold, so the tag's type follows the mode
           // in which the button was built.

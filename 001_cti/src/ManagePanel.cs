@@ -1,7 +1,7 @@
 using amsip;
 using log4net;
 using mcms.WebServices;
-using mcms.WindowsApi;
+using static mcms.WindowsApi;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -239,7 +239,7 @@ namespace cti
             // first file found. With no stored value and no .wav files, nothing is written and the
             // combo stays empty.
             string value = Tools.Inst.get_str_registry("selected_ringer");
-            if (value != null)
+            if (!String.IsNullOrEmpty(value))
             {
                 // Setting Text on a non-editable ComboBox selects the matching item. A stored name
                 // with no matching file leaves no selection.

@@ -85,7 +85,7 @@ namespace cti
             // Hidden and updates the flag.
             if (is_visible == true)
             {
-                i_panel.show();
+                i_panel.hide();
                 grid_content.Visibility = Visibility.Hidden;
                 is_visible = false;
             }
