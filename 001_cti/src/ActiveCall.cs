@@ -700,6 +700,7 @@ namespace cti
                             new ButtonImage("close",         new delegate_on_click(on_click_close),     active_call.otherInfoNumber)
                          });
 
+                    case CallInfo.State.eStreamsRunning:
                     case CallInfo.State.PICKED_UP:
                         // Hold is only offered on the built-in phone while fewer than two calls
                         // exist, held and active together.

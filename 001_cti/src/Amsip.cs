@@ -151,7 +151,7 @@ namespace cti
         /// </summary>
         private String ClickGetStatistics(SipCall call)
         {
-            amsipapi.AM_BANDWIDTH_STATS bandwidth_stats = new amsipapi.AM_BANDWIDTH_STATS();
+            AM_BANDWIDTH_STATS bandwidth_stats = new AM_BANDWIDTH_STATS();
 
             string output = "call statistics: " + Environment.NewLine;
 
@@ -352,8 +352,8 @@ namespace cti
                 }
             }
 
-            // cid_refer keeps its value after the loop, so it holds the call index of the last
-            // slot checked, not necessarily the one whose dialog matched.
+            // The loop stops at the slot whose dialog matched, so cid_refer keeps that slot's call
+            // index for the attended transfer below.
             for (i = 1; i < 4; i++)
             {
                 cid_refer = my_api.GetCallIndex(this, i);
@@ -371,6 +371,7 @@ namespace cti
                     if (string.Compare(refer_to, call.RemoteCallerNumber) == 0)
                     {
                         did_refer = did;
+                        break;
                     }
                 }
             }

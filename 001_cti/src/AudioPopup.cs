@@ -340,6 +340,9 @@ namespace cti
             setErrorMessage("", false);
             List<String> listSoundIn = ManagePanel.amsip.getListSoundIn();
             List<String> listSoundOut = ManagePanel.amsip.getListSoundOut();
+            // The fresh lists are bound first, so the indexes set below select in them.
+            comboBoxAudioIn.ItemsSource = listSoundIn;
+            comboBoxAudioOut.ItemsSource = listSoundOut;
 
             double sound_out = Tools.Inst.get_double_registry("sound_out");
 
@@ -369,11 +372,6 @@ namespace cti
                 // exact string. A missing name gives index -1 and an empty selection.
                 comboBoxAudioIn.SelectedIndex = listSoundIn.FindIndex(p => p == ManagePanel.amsip.getSoundIn(-1));
             }
-
-            // The lists fetched at the top of show() are bound here, after the indexes above have
-            // been set from them.
-            comboBoxAudioIn.ItemsSource = listSoundIn;
-            comboBoxAudioOut.ItemsSource = listSoundOut;
 
             if (is_show == false) { grid_backgroud.Visibility = Visibility.Visible; }
             is_show = true;

@@ -150,13 +150,13 @@ namespace cti
             Action action_focus;
             public string name;
 
-            public Tab(bool _is_clicked, UIElement _obj_title, Grid _grid_content, string _name, MouseButtonEventHandler on_click_up, Action _focus)
+            public Tab(bool _is_clicked, object _obj_title, Grid _grid_content, string _name, MouseButtonEventHandler on_click_up, Action _focus = null)
             {
                 action_focus = _focus;
                 name = _name;
                 grid_content = _grid_content;
                 is_clicked = _is_clicked;
-                obj_title = _obj_title;
+                obj_title = (UIElement)_obj_title;
                 grid_title = new Grid();
                 if (on_click_up != null)
                 {

@@ -17,7 +17,7 @@ namespace mcms
     /// m_initialized. m_win_api must also be assigned before Connect, because the login, token,
     /// server name and external line ids are all read from it.
     /// </summary>
-    public class MqttMcms
+    public partial class MqttMcms
     {
         /// <summary>
         /// Wire names of call states. getStateFromString matches these same literals, so a change
@@ -69,9 +69,8 @@ namespace mcms
         private string m_guid;
         private CnxStates m_cnxstate = CnxStates.Disconnected;
         /// <summary>
-        /// Replaced in both Init overloads with the configured interval. Elapsed is never
-        /// subscribed to this timer here, so starting it only has an effect if other code handles
-        /// the event.
+        /// Replaced in both Init overloads with the configured interval, and its Elapsed is
+        /// subscribed there to ReconnectionTimer_Elapsed.
         /// </summary>
         private System.Timers.Timer m_reconnection_timer = new System.Timers.Timer();
         /// <summary>
@@ -114,6 +113,7 @@ namespace mcms
                 m_cnxstate = CnxStates.Disconnected;
                 m_guid = Guid.NewGuid().ToString();
                 m_reconnection_timer = new System.Timers.Timer(m_settings.retryAfter * 1000);
+                m_reconnection_timer.Elapsed += (sender, e) => ReconnectionTimer_Elapsed();
 
                 if (String.IsNullOrEmpty(m_settings.brokerHostName))
                 {
@@ -136,6 +136,8 @@ namespace mcms
                 m_mqtt_client.MqttMsgPublished += Mqttmcms_MqttMsgPublished;
                 m_mqtt_client.ConnectionClosed -= MqttClient_ConnectionClosed;
                 m_mqtt_client.ConnectionClosed += MqttClient_ConnectionClosed;
+                m_mqtt_client.MqttMsgPublishReceived -= MqttClient_MqttMsgPublishReceived;
+                m_mqtt_client.MqttMsgPublishReceived += MqttClient_MqttMsgPublishReceived;
 
                 // Set only after every step above succeeds. A throw leaves m_initialized as it was
                 // and propagates to the caller.
@@ -169,6 +171,7 @@ namespace mcms
                 // interval. A value of zero or less makes the Timer constructor throw, and that
                 // exception is rethrown by the catch below.
                 m_reconnection_timer = new System.Timers.Timer(m_settings.retryAfter * 1000);
+                m_reconnection_timer.Elapsed += (sender, e) => ReconnectionTimer_Elapsed();
 
                 if (String.IsNullOrEmpty(m_settings.brokerHostName))
                 {
@@ -183,6 +186,7 @@ namespace mcms
                 m_mqtt_client.MqttMsgUnsubscribed += Mqttmcms_MqttMsgUnsubscribed;
                 m_mqtt_client.MqttMsgPublished += Mqttmcms_MqttMsgPublished;
                 m_mqtt_client.ConnectionClosed += MqttClient_ConnectionClosed;
+ 
 
                 m_initialized = true;
             }
@@ -395,8 +399,9 @@ namespace mcms
             String topic_user = TopicMqtt.topicUser.Replace("#userid#", m_userId);
             String topic_keep = TopicMqtt.topicKeepMcms.Replace("#lineid#", external_line_id);
 
-            // The keep-alive topic is not unsubscribed. topic_keep is also never recomputed, so
-            // the re-subscribe below keeps the old line's keep-alive topic.
+            // The keep-alive topic of the old line is unsubscribed too, and topic_keep is
+            // recomputed below for the new line.
+            m_mqtt_client.Unsubscribe(new String[] { topic_keep });
             m_mqtt_client.Unsubscribe(new String[] { topic_event });
             m_mqtt_client.Unsubscribe(new String[] { topic_user });
             m_mqtt_client.Unsubscribe(new String[] { topic_phone });
@@ -412,6 +417,7 @@ namespace mcms
             external_user_id = m_win_api.getExternalIdForRC(m_line_id);
             topic_event = "/" + m_win_api.ServerMcms + TopicMqtt.topicEventMcms.Replace("#lineid#", external_line_id);
             topic_phone = TopicMqtt.topicPhone.Replace("#lineid#", external_line_id);
+            topic_keep = TopicMqtt.topicKeepMcms.Replace("#lineid#", external_line_id);
             // The user topic is subscribed only for a non-blank user id. A wildcard topic on an
             // empty id would otherwise match other users' subtrees.
             if (m_userId != null  && !m_userId.Trim().Equals(""))

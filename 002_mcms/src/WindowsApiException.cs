@@ -56,7 +56,7 @@ namespace mcms
             /// member in front of ConfigurationError, or reordering the list, changes what those
             /// untyped exceptions report.
             /// </summary>
-            ConfigurationError, InvalidArgument, SecurityError, XMLDeserialisation, NotConnected, AlreadyConnected, HttpError
+            ConfigurationError, InvalidArgument, SecurityError, XMLDeserialisation, NotConnected, AlreadyConnected, HttpError, RC_INVPARAM
         }
     }
 }
