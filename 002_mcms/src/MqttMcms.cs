@@ -186,7 +186,7 @@ namespace mcms
                 m_mqtt_client.MqttMsgUnsubscribed += Mqttmcms_MqttMsgUnsubscribed;
                 m_mqtt_client.MqttMsgPublished += Mqttmcms_MqttMsgPublished;
                 m_mqtt_client.ConnectionClosed += MqttClient_ConnectionClosed;
- 
+                m_mqtt_client.MqttMsgPublishReceived += MqttClient_MqttMsgPublishReceived;
 
                 m_initialized = true;
             }

@@ -38,8 +38,8 @@ public abstract class ServerTest : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        if (mqtt != null && mqtt.IsConnected)
-            mqtt.Disconnect();
+        // Disconnect also stops the reconnection timer; it throws when the link is already down.
+        try { mqtt?.Disconnect(); } catch (Exception) { }
         await app.DisposeAsync();
     }
 
