@@ -331,7 +331,7 @@ namespace cti
                     // reported here rather than by an exception.
                     if (System.IO.File.Exists(file) == true)
                     {
-                        System.Diagnostics.Process.Start(path + "\\" + faxid + ".pdf");
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path + "\\" + faxid + ".pdf") { UseShellExecute = true });
                         if (fax.seen == false)
                         {
                             mark_as_seen(faxid, true);

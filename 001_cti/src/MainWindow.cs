@@ -129,7 +129,15 @@ namespace cti
         {
             if (loginWindow == null)
             {
-                loginWindow = new LoginWindow(true);
+                // After a logout (ManagePanel's disconnect restarts the program) the next user
+                // starts with an empty login and no bookmarks, as SettingPanelOthers' logout does.
+                bool from_disconnect = Tools.Inst.get_double_registry("fromDisconnect") == 1;
+                loginWindow = new LoginWindow(!from_disconnect);
+                if (from_disconnect)
+                {
+                    loginWindow.reset_bookmarks();
+                    Tools.Inst.set_registry("fromDisconnect", 0d);
+                }
             }
             loginWindow.Owner = this;
             if (loginWindow.ShowDialog() == true)
@@ -200,6 +208,7 @@ namespace cti
             {
                 manage.lost_connection_popup.hide();
                 manage.on_online();
+                jmcms.mqtt.rcGetCallInfo(Tools.Inst.my_line_info.line_id_select);
             }));
             jmcms.mqtt.OnCallEvent += (line_id, call) => Dispatcher.BeginInvoke((Action)(() => on_calls(new WindowsApi.CallInfo[] { call }, false)));
             jmcms.mqtt.OnCallsInfo += (line_id, calls) => Dispatcher.BeginInvoke((Action)(() => on_calls(calls, true)));
@@ -208,6 +217,8 @@ namespace cti
             jmcms.mqtt.OnCallInfo += (info) => Dispatcher.BeginInvoke((Action)(() => manage.call_history.refresh_btn(null)));
             jmcms.mqtt.Init(new MqttMcms.MqttMcmsSettings { brokerHostName = jmcms.MqttBroker, forceReconnection = true });
             jmcms.mqtt.Connect();
+            // The calls already in progress on the line (CALLSINFO).
+            jmcms.mqtt.rcGetCallInfo(Tools.Inst.my_line_info.line_id_select);
         }
 
         /// <summary>

@@ -794,7 +794,7 @@ namespace cti
 
                 // The path is quoted so that a folder containing spaces is still read as one
                 // program path at login.
-                currentuserb.SetValue("Pelleza Softphone", "\"" + Assembly.GetExecutingAssembly().Location + "\"");
+                currentuserb.SetValue("Pelleza Softphone", "\"" + Environment.ProcessPath + "\"");
 
             }
 
@@ -980,7 +980,7 @@ namespace cti
         {
             ((MainWindow)Application.Current.MainWindow).disconnect();
             Tools.Inst.jmcms = null;
-            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            System.Diagnostics.Process.Start(Environment.ProcessPath);
             Application.Current.Shutdown();
             
             // The flag is stored as the double 1. It is written after Shutdown is requested, so it

@@ -61,7 +61,7 @@ namespace mcms
 
         /// <summary>
         /// Reads the configuration: server name, broker, SIP account, lines and user. The selected
-        /// line is the "CTI" line when do_cti, otherwise the other line.
+        /// line is the "CTI" line when do_cti and the user has one, otherwise the other line.
         /// </summary>
         public void getConf(bool do_cti)
         {
@@ -86,7 +86,8 @@ namespace mcms
             info.e164 = conf["e164"].ToObject<List<string>>();
             info.s164 = conf["s164"].ToObject<List<string>>();
             info.tty = conf["lines"].ToObject<Tty[]>();
-            Tty select = do_cti ? info.tty.FirstOrDefault(p => p.model == "CTI") : info.tty.FirstOrDefault(p => p.model != "CTI");
+            // A user with no "CTI" line keeps the other line.
+            Tty select = (do_cti ? info.tty.FirstOrDefault(p => p.model == "CTI") : null) ?? info.tty.FirstOrDefault(p => p.model != "CTI");
             info.line_id_select = select?.line_id;
             info.full_line_id_select = select?.full_line_id;
             m_line_info = info;

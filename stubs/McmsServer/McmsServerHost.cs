@@ -15,7 +15,7 @@ public class McmsStore
     readonly Dictionary<string, string> sessions = new Dictionary<string, string>(); // token -> mini token
     int next_id;
 
-    /// <summary>Raised with "mevo" or "fax" after voicemail / fax data changed (outside the lock).</summary>
+    /// <summary>Raised with "mevo" or "fax" after voicemails / faxes were deleted (outside the lock).</summary>
     public event Action<string> changed;
 
     public McmsStore(string path)
@@ -322,7 +322,6 @@ public static class McmsServerHost
                 if (key == null)
                     return error(404, "unknown id " + id);
                 lock (store.sync) store.find(key, id)["seen"] = seen;
-                store.notify(key);
                 return Results.Ok();
             });
             app.MapGet(route + "/{id}/file", (string id) =>

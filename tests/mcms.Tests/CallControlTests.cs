@@ -126,9 +126,9 @@ public class CallControlTests : ServerTest
         mqtt.OnMevoInfo += i => counts.TrySetResult((i.nbNew, i.nbOld, i.nbQuota));
         mqtt.OnFaxInfo += i => counts.TrySetResult((i.nbNew, i.nbOld, -1));
         if (box == "mevo")
-            api.web_services.mark_as_seen_mevo("m-1", true);
+            api.web_services.del_mevo("m-1");
         else
-            api.web_services.mark_as_seen_fax("f-1", true);
-        Assert.Equal(box == "mevo" ? (1, 2, 50) : (0, 2, -1), await counts.Task.WaitAsync(Wait));
+            api.web_services.del_incoming_fax("f-1");
+        Assert.Equal(box == "mevo" ? (1, 1, 50) : (0, 1, -1), await counts.Task.WaitAsync(Wait));
     }
 }
