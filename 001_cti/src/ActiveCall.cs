@@ -302,7 +302,7 @@ namespace cti
             resize();
         }
 
-        private void on_click_answer(object tag)
+        internal void on_click_answer(object tag)
         {
             log.Debug("(ActiveCall::on_click_answer) rcAnser for lineId [" + Tools.Inst.my_line_info.full_line_id_select + "]");
             bool actiPuhelin = Tools.Inst.get_telephone_activation();
@@ -320,7 +320,7 @@ namespace cti
         }
 
 
-        private void on_click_close(object tag)
+        internal void on_click_close(object tag)
         {
             log.Debug("(ActiveCall::on_click_close) rcClose for lineId [" + Tools.Inst.my_line_info.line_id_select + "]");
             bool actiPuhelin = Tools.Inst.get_telephone_activation();
