@@ -55,7 +55,10 @@ namespace uPLibrary.Networking.M2Mqtt
             MqttClientOptions options = new MqttClientOptionsBuilder().WithTcpServer(m_host, 1883).WithProtocolVersion(MqttProtocolVersion.V311)
                 .WithClientId(clientId).WithCredentials(username, password).WithCleanSession(cleanSession)
                 .WithKeepAlivePeriod(TimeSpan.FromSeconds(keepAlivePeriod)).Build();
-            return (byte)m_client.ConnectAsync(options, CancellationToken.None).GetAwaiter().GetResult().ResultCode;
+            MqttClientConnectResultCode code = m_client.ConnectAsync(options, CancellationToken.None).GetAwaiter().GetResult().ResultCode;
+            if (code != MqttClientConnectResultCode.Success)
+                throw new Exception("MQTT connection refused: " + code);
+            return 0;
         }
 
         public ushort Subscribe(string[] topics, byte[] qosLevels)

@@ -1,6 +1,9 @@
 // Stand-in for the company's telephony server (McmsServer): its HTTP web services (login, configuration,
 // contacts, call history, voicemail, faxes, call forwarding) over in-memory data loaded from seed.json,
 // and the host that starts them together with the MQTT broker and call control (McmsBroker.cs).
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -12,14 +15,16 @@ public class McmsStore
 {
     public readonly object sync = new object();
     public readonly JsonObject seed;
-    readonly Dictionary<string, string> sessions = new Dictionary<string, string>(); // token -> mini token
+    // A session's tokens are derived from the seed user and the TokenSecret setting, so they stay valid across a restart.
+    readonly string token_secret;
     int next_id;
 
     /// <summary>Raised with "mevo" or "fax" after voicemails / faxes were deleted (outside the lock).</summary>
     public event Action<string> changed;
 
-    public McmsStore(string path)
+    public McmsStore(string path, string p_token_secret)
     {
+        token_secret = p_token_secret;
         seed = JsonNode.Parse(File.ReadAllText(path), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
     }
 
@@ -32,20 +37,22 @@ public class McmsStore
     {
         if (company != str("company") || user != str("user") || password != str("password"))
             return null;
-        string token = Guid.NewGuid().ToString("N");
-        lock (sync) sessions[token] = Guid.NewGuid().ToString("N");
-        return token;
+        return session_token;
     }
+
+    static string hash(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+
+    string session_token => hash(token_secret + "/" + login);
 
     public string mini_token(string token)
     {
-        lock (sync) return token != null && sessions.TryGetValue(token, out string mini) ? mini : null;
+        return token != null && token == session_token ? hash(token + "/mini") : null;
     }
 
     /// <summary>MQTT credentials: the sso login and the mini token of an open session.</summary>
     public bool check_mqtt(string user, string password)
     {
-        lock (sync) return user == login && password != null && sessions.ContainsValue(password);
+        return user == login && password != null && password == mini_token(session_token);
     }
 
     /// <summary>The line whose line id or external id is `id`, or null.</summary>
@@ -198,13 +205,13 @@ public static class McmsServerHost
             conf["BrokerPort"] = broker_port.ToString();
         builder.WebHost.UseUrls(conf["Url"] ?? "http://127.0.0.1:5080");
 
-        McmsStore store = new McmsStore(Path.Combine(AppContext.BaseDirectory, conf["Seed"] ?? "seed.json"));
+        McmsStore store = new McmsStore(Path.Combine(AppContext.BaseDirectory, conf["Seed"] ?? "seed.json"), conf["TokenSecret"] ?? "");
         builder.Services.AddSingleton(store);
         builder.Services.AddSingleton<McmsBroker>();
         builder.Services.AddHostedService(sp => sp.GetRequiredService<McmsBroker>());
 
         WebApplication app = builder.Build();
-        map(app, store, app.Services.GetRequiredService<McmsBroker>(), conf["MqttBroker"] ?? "127.0.0.1");
+        map(app, store, app.Services.GetRequiredService<McmsBroker>(), conf["MqttBroker"] ?? "127.0.0.1", int.Parse(conf["SipPort"] ?? "5062"));
         await app.StartAsync();
         return app;
     }
@@ -231,12 +238,12 @@ public static class McmsServerHost
         return auth.StartsWith("Bearer ") ? auth.Substring(7).Trim() : null;
     }
 
-    static void map(WebApplication app, McmsStore store, McmsBroker broker, string mqtt_broker)
+    static void map(WebApplication app, McmsStore store, McmsBroker broker, string mqtt_broker, int sip_port)
     {
         // Bearer token on every request but login; malformed bodies give 400, other failures 500.
         app.Use(async (ctx, next) =>
         {
-            if (ctx.Request.Path != "/login" && store.mini_token(token(ctx)) == null)
+            if (ctx.Request.Path != "/login" && ctx.Request.Path != "/generate_204" && store.mini_token(token(ctx)) == null)
             {
                 await error(401, "unauthorized").ExecuteAsync(ctx);
                 return;
@@ -248,6 +255,8 @@ public static class McmsServerHost
             }
         });
 
+        // the program's connection probe
+        app.MapGet("/generate_204", () => Results.NoContent());
         app.MapPost("/login", async (HttpRequest r) =>
         {
             JsonObject b = await body(r);
@@ -348,7 +357,8 @@ public static class McmsServerHost
             return Results.Ok();
         });
 
-        // test hook: an outside caller rings a line
+        // test hook: an outside caller rings a line; on a softphone (CTI) line the call also reaches the SIP stand-in,
+        // as one datagram with the caller's URI on the loopback SipPort
         app.MapPost("/test/ring", async (HttpRequest r) =>
         {
             JsonObject b = await body(r);
@@ -356,6 +366,11 @@ public static class McmsServerHost
             if (line == null)
                 return error(404, "unknown line " + (string)b["line_id"]);
             long callid = await broker.ring((string)line["external_id"], (string)b["number"] ?? "", (string)b["name"]);
+            if ((string)line["model"] == "CTI")
+            {
+                using UdpClient udp = new UdpClient();
+                await udp.SendAsync(Encoding.UTF8.GetBytes("sip:" + ((string)b["number"] ?? "") + "@" + (string)store.seed["sip"]["domain"]), new IPEndPoint(IPAddress.Loopback, sip_port));
+            }
             return Results.Json(new { callid });
         });
     }

@@ -2,10 +2,17 @@
 // be had). No network: the account, the calls and their dialogs, hold, mute, DTMF, refer and the
 // sound-card choice are kept in memory, and each signalling step goes into an event queue as the
 // far end would answer it. A started call rings, then is answered after answer_delay_ms;
-// incoming_call makes a call arrive. Event types follow the eXosip numbering (cti.EXOSIP_EVENT_TYPE).
+// incoming_call makes a call arrive: once registered, each datagram on the loopback port of the
+// program's "sip_port" setting (sent by the server stand-in) is a caller's URI that calls in.
+// Event types follow the eXosip numbering (cti.EXOSIP_EVENT_TYPE).
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading.Tasks;
 
 namespace amsip
 {
@@ -41,6 +48,7 @@ namespace amsip
         static readonly List<am_event> events = new List<am_event>();
         static int last_id, sound_in, sound_out, volume_out = 100;
         static bool initialized;
+        static UdpClient listener;
         static string ident, password, domain;
         public static int answer_delay_ms = 2000;
         public static string status = "";
@@ -101,8 +109,31 @@ namespace amsip
                     return fail("register: not initialized");
                 bool ok = !string.IsNullOrEmpty(password);
                 push(ok ? REGISTRATION_SUCCESS : REGISTRATION_FAILURE, null, ok ? 200 : 401, ok ? "OK" : "Unauthorized", 0);
+                if (ok)
+                    listen();
                 return ++last_id;
             }
+        }
+
+        static void listen()
+        {
+            string port = ConfigurationManager.AppSettings["sip_port"];
+            if (listener != null || string.IsNullOrEmpty(port))
+                return;
+            try
+            {
+                listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(port)));
+            }
+            catch (SocketException e)
+            {
+                status = "listen: " + e.Message;
+                return;
+            }
+            Task.Run(async () =>
+            {
+                while (true)
+                    incoming_call(Encoding.UTF8.GetString((await listener.ReceiveAsync()).Buffer));
+            });
         }
 
         public static int session_start(string uri)

@@ -25,6 +25,28 @@ public class ErrorTests : ServerTest
     }
 
     [Fact]
+    public async Task Refused_connection_raises_no_OnConnect()
+    {
+        login();
+        await restart("--McmsServer:TokenSecret=other"); // the session is gone: its mini token is refused
+        connect_mqtt();
+        Assert.False(mqtt.IsConnected);
+        Assert.False(connected.Task.IsCompleted);
+        Assert.True(connection_error);
+    }
+
+    [Fact]
+    public async Task Client_comes_back_online_after_the_server_restarts()
+    {
+        connect();
+        await restart();
+        await online.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.True(mqtt.IsConnected);
+        WindowsApi.CallInfo call = await ring("1002");
+        Assert.Equal("Sophie Leroy", call.otherInfoName);
+    }
+
+    [Fact]
     public void Unknown_call_state_reads_as_idle()
     {
         connect();

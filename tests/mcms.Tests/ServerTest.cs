@@ -28,12 +28,27 @@ public abstract class ServerTest : IAsyncLifetime
     protected readonly BlockingCollection<(string line, WindowsApi.CallInfo call)> call_events = new();
     protected readonly TaskCompletionSource connected = new(TaskCreationOptions.RunContinuationsAsynchronously);
     protected readonly TaskCompletionSource disconnected = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    protected readonly TaskCompletionSource online = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    protected bool connection_error;
     WebApplication app;
 
     public async Task InitializeAsync()
     {
         base_url = "http://127.0.0.1:" + free_port() + "/";
-        app = await McmsServerHost.StartAsync(base_url.TrimEnd('/'), 0, new[] { "--McmsServer:ConnectDelayMs=200", "--Logging:LogLevel:Default=Warning", "--Logging:LogLevel:McmsServer=Warning" });
+        await start();
+    }
+
+    Task<WebApplication> start(params string[] settings)
+    {
+        string[] args = { "--McmsServer:ConnectDelayMs=200", "--Logging:LogLevel:Default=Warning", "--Logging:LogLevel:McmsServer=Warning" };
+        return McmsServerHost.StartAsync(base_url.TrimEnd('/'), 0, args.Concat(settings).ToArray()).ContinueWith(t => app = t.Result);
+    }
+
+    /// <summary>Stops the server and starts it again on the same addresses, with these settings added.</summary>
+    protected async Task restart(params string[] settings)
+    {
+        await app.DisposeAsync();
+        await start(settings);
     }
 
     public async Task DisposeAsync()
@@ -64,16 +79,24 @@ public abstract class ServerTest : IAsyncLifetime
     protected MqttMcms connect()
     {
         login();
+        connect_mqtt();
+        Assert.True(mqtt.IsConnected);
+        return mqtt;
+    }
+
+    /// <summary>MqttMcms as MainWindow.connect_mqtt joins it; reconnection tries every second.</summary>
+    protected void connect_mqtt()
+    {
         mqtt = new MqttMcms { m_win_api = api, LineId = api.getMyLineInfo().line_id_select, UserId = api.web_services.info_auth.user_id };
         api.mqtt = mqtt;
         mqtt.OnConnect += () => connected.TrySetResult();
         mqtt.OnDisconnect += () => disconnected.TrySetResult();
         mqtt.OnOffline += () => { };
+        mqtt.OnOnline += () => online.TrySetResult();
+        mqtt.OnConnectionError += () => connection_error = true;
         mqtt.OnCallEvent += (line, call) => call_events.Add((line, call));
-        mqtt.Init(new MqttMcms.MqttMcmsSettings { brokerHostName = api.MqttBroker, forceReconnection = true });
+        mqtt.Init(new MqttMcms.MqttMcmsSettings { brokerHostName = api.MqttBroker, forceReconnection = true, retryAfter = 1 });
         mqtt.Connect();
-        Assert.True(mqtt.IsConnected);
-        return mqtt;
     }
 
     /// <summary>Next call event of this call (0: any call) in this state; earlier ones are skipped.</summary>
