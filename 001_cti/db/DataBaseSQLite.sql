@@ -320,7 +320,7 @@ INSERT INTO language (name, fr, en) VALUES ('tool_tip_play_ring', 'Ecouter', 'Pl
 INSERT INTO language (name, fr, en) VALUES ('tool_tip_refresh', 'Actualiser', 'Refresh');
 INSERT INTO language (name, fr, en) VALUES ('tool_tip_retrieve', 'Reprendre', 'Retrieve');
 INSERT INTO language (name, fr, en) VALUES ('tool_tip_transfer', 'Transférer', 'Transfer');
-INSERT INTO user_param (name, data) VALUES ('count_double_call', '2');
+INSERT INTO user_param (name, data) VALUES ('count_double_call', '3');
 INSERT INTO user_param (name, data) VALUES ('history_call_set_seen_incoming_call_time', '3');
 INSERT INTO user_param (name, data) VALUES ('max_mevo', '50');
 INSERT INTO user_param (name, data) VALUES ('refresh_mevo_history_time', '60');

@@ -134,13 +134,13 @@ namespace cti
             list_key.Last().grid_key.MouseLeave += Grid_key_Call_MouseLeave;
             list_key.Last().grid_key.MouseDown += Grid_key_MouseDown;
             list_key.Last().grid_key.MouseLeftButtonUp += Grid_key_MouseLeftButtonUp;
-            list_key.Last().grid_key.Visibility = Visibility.Hidden;
+            list_key.Last().grid_key.Visibility = for_panel ? Visibility.Hidden : Visibility.Visible;
             Grid.SetColumn(list_key.Last().grid_key, 1);
             Grid.SetRow(list_key.Last().grid_key, (i / 3));
             grid_keybord.Children.Add(list_key.Last().grid_key);
-            // The panel starts in tone mode with the call key hidden until refreshDialPanel sees
-            // no active call.
-            modeDtMF = true;
+            // The main pad starts in tone mode with the call key hidden until refreshDialPanel sees
+            // no active call. A divert pad is never refreshed, so it starts with its call key shown.
+            modeDtMF = for_panel;
 
             grid_dial = new Grid();
             grid_dial.RowDefinitions.Add(new RowDefinition());

@@ -76,7 +76,7 @@ namespace cti
             if (param != null && param.CompareTo("1") != 0)
                 return;
 
-            string file_ring_name = @"ringers\ring\" + name;
+            string file_ring_name = @"ringers\ring\" + name + ".wav";
             Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000008 | 0x00000001);
         }
         public static void StartBeep_file()

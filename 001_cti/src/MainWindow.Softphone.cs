@@ -72,6 +72,7 @@ namespace cti
             {
                 IncomingCallRinger.StartRinging_file();
                 show_incoming_toast(info);
+                open_call_link(info.otherInfoNumber);
             }
             refresh_calls();
         }
@@ -109,6 +110,9 @@ namespace cti
             {
                 active_call.Remove(info);
                 hold_call.Add(info);
+                // The hold beep, as on the desk line, unless a ring or ringback is playing.
+                if (!active_call.Concat(wait_call).Any(c => c.state == WindowsApi.CallInfo.State.RINGING || c.state == WindowsApi.CallInfo.State.CALLING))
+                    IncomingCallRinger.StartBeep_file();
             }
             else if (call.audio_isonhold == 0 && !active_call.Contains(info))
             {

@@ -301,9 +301,23 @@ namespace cti
             bool was_ringing = old != null && old.state == WindowsApi.CallInfo.State.RINGING;
             bool ringing = list != null && call.state == WindowsApi.CallInfo.State.RINGING;
             if (ringing && !was_ringing)
+            {
                 show_incoming_toast(call);
+                open_call_link(call.otherInfoNumber);
+            }
             if (was_ringing && !ringing)
                 close_incoming_toast(call.callId);
+        }
+
+        /// <summary>
+        /// Opens the call link of the settings, url_call followed by the caller's number, with the
+        /// shell when link_activate is "true" and url_call is set.
+        /// </summary>
+        private void open_call_link(string number)
+        {
+            string url = Tools.Inst.get_str_registry("url_call");
+            if (Tools.Inst.get_str_registry("link_activate").Equals("true") && url != "")
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url + number) { UseShellExecute = true });
         }
 
         /// <summary>
