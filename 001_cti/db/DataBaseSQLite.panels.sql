@@ -1,10 +1,22 @@
--- Keys of DirectoryPanel, Bookmark, TransferPopUp, ProgressBar and SettingPanel (rows of DataBaseSQLite.sql are reused where one fits).
+-- Keys of DirectoryPanel, Bookmark, TransferPopUp, ProgressBar, SettingPanel, LoginWindow, Tools.PopupMessage, the incoming-call toast and MainWindow (rows of DataBaseSQLite.sql are reused where one fits).
 INSERT INTO language (name, fr, en) VALUES ('bookmark_title', 'Favoris', 'Bookmarks');
 INSERT INTO language (name, fr, en) VALUES ('transfer_popup_title', 'Transférer l''appel vers', 'Transfer the call to');
 INSERT INTO language (name, fr, en) VALUES ('setting_others_title_tab', 'Paramètres', 'Settings');
 INSERT INTO language (name, fr, en) VALUES ('setting_display_title', 'Affichage', 'Display');
 INSERT INTO language (name, fr, en) VALUES ('setting_zoom_text', 'Zoom', 'Zoom');
 INSERT INTO language (name, fr, en) VALUES ('setting_language_text', 'Langue (au prochain démarrage)', 'Language (at next start)');
+INSERT INTO language (name, fr, en) VALUES ('login_title', 'Connexion', 'Log in');
+INSERT INTO language (name, fr, en) VALUES ('login_server', 'Serveur', 'Server');
+INSERT INTO language (name, fr, en) VALUES ('login_user', 'Utilisateur', 'User');
+INSERT INTO language (name, fr, en) VALUES ('login_password', 'Mot de passe', 'Password');
+INSERT INTO language (name, fr, en) VALUES ('login_button_connect', 'Se connecter', 'Log in');
+INSERT INTO language (name, fr, en) VALUES ('login_error_refused', 'Société, utilisateur ou mot de passe incorrect.', 'Wrong company, user or password.');
+INSERT INTO language (name, fr, en) VALUES ('login_error_failed', 'Connexion impossible : ', 'Cannot connect: ');
+INSERT INTO language (name, fr, en) VALUES ('popup_message_yes', 'Oui', 'Yes');
+INSERT INTO language (name, fr, en) VALUES ('popup_message_no', 'Non', 'No');
+INSERT INTO language (name, fr, en) VALUES ('popup_message_ok', 'OK', 'OK');
+INSERT INTO language (name, fr, en) VALUES ('toast_incoming_call', 'Appel entrant', 'Incoming call');
+INSERT INTO language (name, fr, en) VALUES ('main_error_start', 'L''application a rencontré une erreur au démarrage : ', 'The application met an error at start-up: ');
 INSERT INTO style (name, data) VALUES ('progress_bar_margin', '5,8,5,8');
 INSERT INTO style (name, data) VALUES ('progress_bar_color', '255,46,158,79');
 INSERT INTO style (name, data) VALUES ('progress_bar_background_color', '255,230,230,230');

@@ -17,7 +17,7 @@ namespace cti
                 if (incoming_toast.ContainsKey(call.callId)) return;
                 Notifier notifier = new Notifier();
                 incoming_toast[call.callId] = notifier;
-                notifier.ShowCustomCommand("Appel entrant", string.IsNullOrEmpty(call.otherInfoName) ? call.otherInfoNumber : call.otherInfoName, activCTI,
+                notifier.ShowCustomCommand(Tools.Inst.get_string_db(Tools.table.language, "toast_incoming_call"), string.IsNullOrEmpty(call.otherInfoName) ? call.otherInfoNumber : call.otherInfoName, activCTI,
                     n => { n.Close(); ManagePanel.call_panel.active_call.on_click_answer(call.callId); },
                     n => { n.Close(); ManagePanel.call_panel.active_call.on_click_close(activCTI && Tools.Inst.get_telephone_activation() ? (object)call.otherInfoNumber : call.callId); },
                     n => n.Close());

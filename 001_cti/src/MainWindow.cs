@@ -181,7 +181,7 @@ namespace cti
             catch (Exception ex)
             {
                 log.Error("(MainWindow::on_login) Exception : " + ex.ToString());
-                Tools.Inst.GetPopupMessage.show("Erreur", "L'application a rencontré une erreur au démarrage : " + ex.Message, false);
+                Tools.Inst.GetPopupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save_title"), Tools.Inst.get_string_db(Tools.table.language, "main_error_start") + ex.Message, false);
                 Application.Current.Shutdown();
             }
         }
