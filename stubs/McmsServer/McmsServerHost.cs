@@ -365,11 +365,12 @@ public static class McmsServerHost
             JsonObject line = store.line((string)b["line_id"]);
             if (line == null)
                 return error(404, "unknown line " + (string)b["line_id"]);
-            long callid = await broker.ring((string)line["external_id"], (string)b["number"] ?? "", (string)b["name"]);
+            string number = (string)b["number"] ?? "";
+            long callid = await broker.ring((string)line["external_id"], number, (string)b["name"]);
             if ((string)line["model"] == "CTI")
             {
                 using UdpClient udp = new UdpClient();
-                await udp.SendAsync(Encoding.UTF8.GetBytes("sip:" + ((string)b["number"] ?? "") + "@" + (string)store.seed["sip"]["domain"]), new IPEndPoint(IPAddress.Loopback, sip_port));
+                await udp.SendAsync(Encoding.UTF8.GetBytes("sip:" + number + "@" + (string)store.seed["sip"]["domain"]), new IPEndPoint(IPAddress.Loopback, sip_port));
             }
             return Results.Json(new { callid });
         });

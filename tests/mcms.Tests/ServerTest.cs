@@ -38,10 +38,10 @@ public abstract class ServerTest : IAsyncLifetime
         await start();
     }
 
-    Task<WebApplication> start(params string[] settings)
+    async Task start(params string[] settings)
     {
         string[] args = { "--McmsServer:ConnectDelayMs=200", "--Logging:LogLevel:Default=Warning", "--Logging:LogLevel:McmsServer=Warning" };
-        return McmsServerHost.StartAsync(base_url.TrimEnd('/'), 0, args.Concat(settings).ToArray()).ContinueWith(t => app = t.Result);
+        app = await McmsServerHost.StartAsync(base_url.TrimEnd('/'), 0, args.Concat(settings).ToArray());
     }
 
     /// <summary>Stops the server and starts it again on the same addresses, with these settings added.</summary>
