@@ -124,7 +124,7 @@ namespace mcms
                 // ue is created but never used.
                 WebServices.UserEntity ue = new WebServices.UserEntity();
 
-                m_mqtt_client = new MqttClient(m_settings.brokerHostName);
+                m_mqtt_client = new MqttClient(m_settings.brokerHostName, m_settings.port, m_settings.useSecureConnection, null, null, MqttSslProtocols.TLSv1_2);
                 // Each handler is removed before it is added, so calling Init again on the same
                 // client never stacks handlers. Here each client is new, so the removal only
                 // matters if client creation changes.
@@ -179,7 +179,7 @@ namespace mcms
                     throw new Exception("m_settings.brokerHostName can't be null");
                 }
 
-                m_mqtt_client = new MqttClient(m_settings.brokerHostName);
+                m_mqtt_client = new MqttClient(m_settings.brokerHostName, m_settings.port, m_settings.useSecureConnection, null, null, MqttSslProtocols.TLSv1_2);
                 // Handlers are added without the removal step used in Init(). This is harmless
                 // only because m_mqtt_client was just created.
                 m_mqtt_client.MqttMsgSubscribed += Mqttmcms_MqttMsgSubscribed;
@@ -214,8 +214,8 @@ namespace mcms
                     log.Debug("(MqttMcms::reconnectionTimer_Elasped) Mqtt reconnected to broker");
                     m_reconnection_timer.Stop();
                     m_cnxstate = CnxStates.Connected;
-                    // OnOnline is null-checked here. OnOffline in the catch below is not, so with
-                    // no subscriber that call throws out of this method.
+                    // OnOnline and OnOffline (in the catch below) are null-checked, so they need
+                    // no subscriber.
                     if (OnOnline != null)
                         OnOnline();
 
@@ -231,7 +231,8 @@ namespace mcms
             }
             catch (Exception e)
             {
-                OnOffline();
+                if (OnOffline != null)
+                    OnOffline();
                 
                 log.Error("(MqttMcms::reconnectionTimer) Exception : " + e.Message);
                 log.Debug("(MqttMcms::reconnectionTimer_Elasped) Mqtt didn't try to reconnect, next try in [" + m_settings.retryAfter.ToString() + "]");
@@ -271,9 +272,10 @@ namespace mcms
                     log.Debug("(MqttMcms::mqttClient_ConnectionClosed) Retry to connect in [" + m_settings.retryAfter.ToString() + "]");
                     m_reconnection_timer.Start();
                     m_cnxstate = CnxStates.Offline;
-                    // OnOffline and OnDisconnect are invoked without a null check, so each needs a
+                    // OnOffline is null-checked. OnDisconnect below is not, so it needs a
                     // subscriber or this handler throws.
-                    OnOffline();
+                    if (OnOffline != null)
+                        OnOffline();
                 }
                 else
                 {
@@ -286,10 +288,10 @@ namespace mcms
 
         /// <summary>
         /// Connects with "user@guid" as client id, the SSO login as username and the mini token as
-        /// password, with clean session on and keep-alive 5 seconds. It then subscribes to the
-        /// keep-alive, event and phone topics of the current line. Any exception is logged and
-        /// scheduled for retry only when forceReconnection is set. Otherwise it is swallowed
-        /// silently.
+        /// password, with clean session on and the keep-alive of the settings. It then subscribes to
+        /// the keep-alive, event and phone topics of the current line. Any exception is logged and
+        /// scheduled for retry only when forceReconnection is set. Otherwise it raises
+        /// OnConnectionError.
         /// </summary>
         public void Connect()
         {
@@ -304,9 +306,7 @@ namespace mcms
                 string username =   m_win_api.m_currentUser.data.sso.login.ToString();
                 log.Debug("(MqttMcms::connect) New login [" + username + "] (" + m_settings.brokerHostName + ")");
 
-                // The fixed keep-alive of 5 seconds is used here. The keepAlive setting (default
-                // 20) is not applied.
-                m_mqtt_client.Connect(m_guid, username, m_win_api.mini_token.data.mini_token, true, 5);
+                m_mqtt_client.Connect(m_guid, username, m_win_api.mini_token.data.mini_token, true, (ushort)m_settings.keepAlive);
 
                 // Polls up to 3 times, 1 s apart, so at most about 3 s of extra wait, in case the
                 // flag is not yet set when Connect returns.
@@ -320,13 +320,13 @@ namespace mcms
                     cpt++;
                 }
 
-                // On a timeout only the username variable and the log change. No second connect is
-                // made, and the code goes on to raise OnConnect and subscribe regardless.
+                // A timeout is a failed connection: the catch below reports it and schedules the
+                // retry.
                 if(!m_mqtt_client.IsConnected)
                 {
                     username = m_win_api.user + "@" + m_win_api.company;
                     log.Debug("(MqttMcms::connect) New login [" + username + "] (" + m_settings.brokerHostName + ")");
-
+                    throw new Exception("Mqtt connection timeout");
                 }
 
 
@@ -359,6 +359,7 @@ namespace mcms
             }
             catch (Exception e)
             {
+                log.Error("(MqttMcms::Connect) Exception during connection : " + e.Message);
                 if (m_settings.forceReconnection)
                 {
                     // OnConnectionError fires only on the first failure after Disconnected. Later
@@ -370,8 +371,9 @@ namespace mcms
                     }
 
                     m_reconnection_timer.Start();
-                    log.Error("(MqttMcms::Connect) Exception during connection : " + e.Message);
                 }
+                else if (OnConnectionError != null)
+                    OnConnectionError();
             }
         } //Connect
 
@@ -557,6 +559,7 @@ namespace mcms
 
             public MqttMcmsSettings()
             {
+                this.port = 1883;
                 this.forceReconnection = false;
                 // Seconds between reconnect attempts, turned into milliseconds by Init.
                 this.retryAfter = 30;

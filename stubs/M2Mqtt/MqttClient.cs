@@ -1,8 +1,10 @@
 // Stand-in for the M2Mqtt client (uPLibrary.Networking.M2Mqtt.MqttClient), which is not served on
 // NuGet: only the members mcms calls, with the MQTT protocol handed on to MQTTnet 5 (MQTT 3.1.1,
-// port 1883, no TLS). Calls are synchronous; the events are raised once the broker has answered.
+// port 1883 unless given, TLS when asked). Calls are synchronous; the events are raised once the
+// broker has answered.
 using System;
 using System.Buffers;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
@@ -12,6 +14,8 @@ using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace uPLibrary.Networking.M2Mqtt
 {
+    public enum MqttSslProtocols { None, SSLv3, TLSv1_0, TLSv1_1, TLSv1_2 }
+
     public class MqttClient
     {
         public delegate void MqttMsgPublishEventHandler(object sender, MqttMsgPublishEventArgs e);
@@ -28,8 +32,21 @@ namespace uPLibrary.Networking.M2Mqtt
         public event ConnectionClosedEventHandler ConnectionClosed;
 
         private readonly string m_host;
+        private readonly int m_port = 1883;
+        private readonly bool m_secure;
         private readonly IMqttClient m_client = new MqttClientFactory().CreateMqttClient();
         private int m_message_id;
+
+        /// <summary>
+        /// A secure link uses TLS with the system's certificate checks; the certificates and the
+        /// protocol given are not used (mcms passes none, and TLS 1.2 or later is negotiated).
+        /// </summary>
+        public MqttClient(string brokerHostName, int brokerPort, bool secure, X509Certificate caCert, X509Certificate clientCert, MqttSslProtocols sslProtocol)
+            : this(brokerHostName)
+        {
+            m_port = brokerPort;
+            m_secure = secure;
+        }
 
         public MqttClient(string brokerHostName)
         {
@@ -52,7 +69,7 @@ namespace uPLibrary.Networking.M2Mqtt
         /// <summary>Returns 0 when the broker accepts the connection; a refusal or an unreachable broker throws.</summary>
         public byte Connect(string clientId, string username, string password, bool cleanSession, ushort keepAlivePeriod)
         {
-            MqttClientOptions options = new MqttClientOptionsBuilder().WithTcpServer(m_host, 1883).WithProtocolVersion(MqttProtocolVersion.V311)
+            MqttClientOptions options = new MqttClientOptionsBuilder().WithTcpServer(m_host, m_port).WithTlsOptions(o => o.UseTls(m_secure)).WithProtocolVersion(MqttProtocolVersion.V311)
                 .WithClientId(clientId).WithCredentials(username, password).WithCleanSession(cleanSession)
                 .WithKeepAlivePeriod(TimeSpan.FromSeconds(keepAlivePeriod)).Build();
             MqttClientConnectResultCode code = m_client.ConnectAsync(options, CancellationToken.None).GetAwaiter().GetResult().ResultCode;

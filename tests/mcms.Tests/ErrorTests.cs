@@ -24,15 +24,27 @@ public class ErrorTests : ServerTest
         Assert.Null(target.web_services);
     }
 
-    [Fact]
-    public async Task Refused_connection_raises_no_OnConnect()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Refused_connection_raises_no_OnConnect(bool force_reconnection)
     {
         login();
         await restart("--McmsServer:TokenSecret=other"); // the session is gone: its mini token is refused
-        connect_mqtt();
+        connect_mqtt(force_reconnection);
         Assert.False(mqtt.IsConnected);
         Assert.False(connected.Task.IsCompleted);
         Assert.True(connection_error);
+    }
+
+    [Fact]
+    public async Task Broker_port_comes_from_the_settings()
+    {
+        int port = free_port();
+        await restart("--McmsServer:BrokerPort=" + port);
+        login();
+        connect_mqtt(port: port);
+        Assert.True(mqtt.IsConnected);
     }
 
     [Fact]

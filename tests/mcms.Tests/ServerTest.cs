@@ -85,7 +85,7 @@ public abstract class ServerTest : IAsyncLifetime
     }
 
     /// <summary>MqttMcms as MainWindow.connect_mqtt joins it; reconnection tries every second.</summary>
-    protected void connect_mqtt()
+    protected void connect_mqtt(bool force_reconnection = true, int port = 1883)
     {
         mqtt = new MqttMcms { m_win_api = api, LineId = api.getMyLineInfo().line_id_select, UserId = api.web_services.info_auth.user_id };
         api.mqtt = mqtt;
@@ -95,7 +95,7 @@ public abstract class ServerTest : IAsyncLifetime
         mqtt.OnOnline += () => online.TrySetResult();
         mqtt.OnConnectionError += () => connection_error = true;
         mqtt.OnCallEvent += (line, call) => call_events.Add((line, call));
-        mqtt.Init(new MqttMcms.MqttMcmsSettings { brokerHostName = api.MqttBroker, forceReconnection = true, retryAfter = 1 });
+        mqtt.Init(new MqttMcms.MqttMcmsSettings { brokerHostName = api.MqttBroker, port = port, forceReconnection = force_reconnection, retryAfter = 1 });
         mqtt.Connect();
     }
 
