@@ -342,10 +342,10 @@ namespace cti
 
                 if (did > 0)
                 {
-                    // Find returns null when the dialog has no SipCall in the collection, and the
-                    // comparison below would then throw.
+                    // Find returns null when the dialog has no SipCall in the collection; such a
+                    // dialog matches nothing.
                     SipCall call = sip_call_collection.ToList().Find(e => e.did == did);
-                    if (string.Compare(dest_to, call.RemoteCallerNumber) == 0)
+                    if (call != null && string.Compare(dest_to, call.RemoteCallerNumber) == 0)
                     {
                         did_transfer = did;
                     }
@@ -368,7 +368,7 @@ namespace cti
                 if (did > 0)
                 {
                     SipCall call = sip_call_collection.ToList().Find(e => e.did == did);
-                    if (string.Compare(refer_to, call.RemoteCallerNumber) == 0)
+                    if (call != null && string.Compare(refer_to, call.RemoteCallerNumber) == 0)
                     {
                         did_refer = did;
                         break;
