@@ -108,12 +108,11 @@ namespace cti
                 // enters PICKED_UP redirects the running duration display to its own minutes
                 // block.
                 ActiveCall.textBlock = _textBlock;
-                // The timer is only created when none exists yet. Later calls just take over the
-                // display, and the counter keeps running from its current value instead of
-                // restarting.
+                // The timer is only created when none exists yet. Later calls take over the
+                // display, and the counter restarts from zero for each of them.
+                _startTime = 0;
                 if (ActiveCall.tmrClock == null)
                 {
-                    _startTime = 0;
                     
                     tmrClock = new System.Windows.Forms.Timer();               
                     if (!tmrClock.Enabled)
@@ -130,12 +129,12 @@ namespace cti
             private void tmrClock_Tick(object sender, EventArgs e)
             {
 
-                // _startTime counts whole seconds since the timer was created, one per one-second
-                // tick.
+                // _startTime counts whole seconds since the current call took over the timer, one
+                // per one-second tick.
                 _startTime += 1;
                 int _hours = (_startTime / 60) / 60;
-                int _minutes = _startTime / 60;
-                int _seconds = _startTime - (_minutes * 60) - (_hours * 60);
+                int _minutes = (_startTime / 60) % 60;
+                int _seconds = _startTime % 60;
                 String _depart = "";
                 if (_hours > 0)
                 {
@@ -167,8 +166,8 @@ namespace cti
                 // on cherche d'abord dans les contacts utilisateurs.
                 try
                 {
-                    // Both branches return, so the company contacts are only searched when
-                    // fetching or scanning the user contacts throws.
+                    // A matching user contact is returned; otherwise the company contacts are
+                    // searched below.
                     DataContactUser c = Tools.Inst.jmcms.web_services.GetContactUser().datas.Find(x =>
                         (((x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())).Equals(number_format))
                         || ((x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)).Equals(number_format))));
@@ -178,10 +177,6 @@ namespace cti
                     if (c != null)
                     {
                         return c.firstname + " " + c.lastname;
-                    }
-                    else
-                    {
-                        return number_format;
                     }
                 }
                 catch (Exception e)
@@ -329,8 +324,8 @@ namespace cti
             {
                 // On the SIP path the button tag is the remote number as a string, and on the line
                 // path it is the ulong callId. Each cast must match the tag gen_gp_btn_img gave
-                // that button. Single throws unless exactly one SIP call has that number.
-                SipCall sc = ManagePanel.amsip.sip_call_collection.Single(s => s.RemoteCallerNumber == (string)tag);
+                // that button. sc is null when no SIP call has that number.
+                SipCall sc = ManagePanel.amsip.sip_call_collection.FirstOrDefault(s => s.RemoteCallerNumber == (string)tag);
      
                 if (sc != null)
                 {
@@ -359,8 +354,8 @@ namespace cti
 
             if (MainWindow.activCTI && actiPuhelin)
             {
-                // Every SIP call is toggled, not just the one clicked: calls not on hold are put
-                // on hold and held calls are retrieved. AmsipSessionHold is used for both
+                // Calls not on hold are put on hold and held calls are retrieved; when a SipCall
+                // is passed, only that held call is retrieved. AmsipSessionHold is used for both
                 // directions.
                 foreach (SipCall sc in ManagePanel.amsip.sip_call_collection)
                 {
@@ -386,7 +381,7 @@ namespace cti
                         }
 
                     }
-                    else
+                    else if (!(tag is SipCall) || tag == sc)
                     {
                         foreach (CallInfo chci in MainWindow.hold_call)
                         {
@@ -532,7 +527,7 @@ namespace cti
             }
             catch (Exception exc)
             {
-                Console.WriteLine("answer_call", exc.Message.ToString());
+                Console.WriteLine("answer_call " + exc.Message);
 
             }
         }
@@ -801,7 +796,7 @@ namespace cti
 
             // Only telephone and mobile are compared here, not the e164 and s164 fields used by
             // the lookup in Call.
-            DataContactCompany contactCompany = Tools.Inst.jmcms.web_services.GetContactCompany().datas.Where(x => ((x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())) == number || (x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)) == number)).First();
+            DataContactCompany contactCompany = Tools.Inst.jmcms.web_services.GetContactCompany().datas.Where(x => ((x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())) == number || (x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)) == number)).FirstOrDefault();
 
 
             if (contactCompany != null)

@@ -207,10 +207,12 @@ namespace cti
                 DoubleAnimation double_animation = new System.Windows.Media.Animation.DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(0));
                 // The rows are removed only when the fade completes, and the flag is cleared
                 // before that. A show that comes in before completion adds three more rows, and
-                // the pending handler then removes the first three of them.
+                // the pending handler then removes the first three of them, leaving the panel
+                // shown.
                 double_animation.Completed += delegate (object s, EventArgs e)
                 {
-                    hold_call.grid_content.Visibility = Visibility.Collapsed;
+                    if (!hold_call_display)
+                        hold_call.grid_content.Visibility = Visibility.Collapsed;
                     grid_content.RowDefinitions.RemoveRange(0, 3);
                 };
                 hold_call.grid_content.BeginAnimation(UIElement.OpacityProperty, double_animation);

@@ -286,8 +286,8 @@ namespace cti
            
             if (MainWindow.activCTI && activCTI)//Get the call with the given number
             {
-                // Single throws when no call, or more than one call, has this number.
-                SipCall tmp =  ManagePanel.amsip.sip_call_collection.Single(s => s.RemoteCallerNumber == (string)tag); 
+                // tmp is null when no call has this number.
+                SipCall tmp =  ManagePanel.amsip.sip_call_collection.FirstOrDefault(s => s.RemoteCallerNumber == (string)tag); 
                 if (tmp != null)
                 {
                     log.Debug("(ActiveCall::on_click_close) rcClose for lineId [" + Tools.Inst.my_line_info.line_id_select + "] with call_id [" + (string)tag + "]");

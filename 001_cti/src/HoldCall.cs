@@ -361,12 +361,11 @@ namespace cti
             
             if (MainWindow.activCTI && activCTI)
             {
-                // In local mode the first call in the collection is passed, not one chosen by the
-                // tag. This happens only when the single call is on hold or there is more than one
-                // call.
+                // In local mode the call whose number is the tag is passed. This happens only when
+                // the single call is on hold or there is more than one call.
                 if(ManagePanel.amsip.sip_call_collection.Count() == 1 && ManagePanel.amsip.sip_call_collection.First().audio_isonhold == 1
                     || ManagePanel.amsip.sip_call_collection.Count() > 1)
-                    ManagePanel.call_panel.active_call.set_hold_retrieve(ManagePanel.amsip.sip_call_collection.First());
+                    ManagePanel.call_panel.active_call.set_hold_retrieve(ManagePanel.amsip.sip_call_collection.FirstOrDefault(s => s.RemoteCallerNumber == (string)tag));
             }
             else
             {
@@ -393,8 +392,8 @@ namespace cti
             {
                 log.Debug("(ActiveCall::on_click_close) rcClose for lineId [" + Tools.Inst.my_line_info.line_id_select + "] with call_id [" + (string)tag + "]");
 
-                // Single throws when no call, or more than one call, has this number.
-                SipCall tmp = ManagePanel.amsip.sip_call_collection.Single(s => s.RemoteCallerNumber == (string)tag);
+                // tmp is null when no call has this number.
+                SipCall tmp = ManagePanel.amsip.sip_call_collection.FirstOrDefault(s => s.RemoteCallerNumber == (string)tag);
                
                 if (tmp != null)
                 {
