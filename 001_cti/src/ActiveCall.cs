@@ -495,8 +495,8 @@ namespace cti
 
                         if (ManagePanel.amsip.sip_call_collection.Count > 0 && ManagePanel.amsip.sip_call_collection.First().audio_isonhold == 0)
                         {
-                            // On the SIP path set_hold_retrieve ignores its argument and toggles
-                            // every call.
+                            // On the SIP path an argument that is not a SipCall makes
+                            // set_hold_retrieve toggle every call.
                             set_hold_retrieve(ManagePanel.amsip.sip_call_collection.First().id_call);
                         }
                         
