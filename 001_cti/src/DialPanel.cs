@@ -300,13 +300,19 @@ namespace cti
         {
             // Read the caret before Focus() so the position the user left is kept.
             int pos = text_box_dial_number.SelectionStart;
+            int len = text_box_dial_number.SelectionLength;
 
             text_box_dial_number.Focus();
-            // At the start of the field there is nothing before the caret, so nothing is removed.
-            if (pos > 0)
+            // A selection is removed as a whole, starting at its first character.
+            if (len > 0)
             {
-                text_box_dial_number.Text = text_box_dial_number.Text.
-                    Remove(pos - 1, (text_box_dial_number.SelectionLength == 0 ? 1 : text_box_dial_number.SelectionLength));
+                text_box_dial_number.Text = text_box_dial_number.Text.Remove(pos, len);
+                text_box_dial_number.SelectionStart = pos;
+            }
+            // At the start of the field there is nothing before the caret, so nothing is removed.
+            else if (pos > 0)
+            {
+                text_box_dial_number.Text = text_box_dial_number.Text.Remove(pos - 1, 1);
                 text_box_dial_number.SelectionStart = pos - 1;
             }
 

@@ -58,9 +58,8 @@ namespace cti
             if (is_init == true)
             {
                 stack.Children.Clear();
-                // This empties the list passed to init, because the same list object is kept, not
-                // a copy.
-                lst_item.Clear();
+                // The list passed to init is dropped, not emptied, so the caller keeps its rows.
+                lst_item = null;
                 scroll.ScrollChanged -= Scroll_ScrollChanged;
                 scroll.Loaded -= Scroll_Loaded;
                 stack.Height = 0;
