@@ -696,7 +696,7 @@ namespace cti
                     var filteredUser = callhistory.contacts.Where(x => ((x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())) == in_call_info.src_number) || ((x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)) == in_call_info.src_number));
                     // A contact name only fills an empty src_name. A name sent by the server is
                     // never replaced.
-                    if (filteredUser.FirstOrDefault() != null && in_call_info.src_name.Count() == 0)
+                    if (filteredUser.FirstOrDefault() != null && string.IsNullOrEmpty(in_call_info.src_name))
                     {
                         in_call_info.src_name = (filteredUser.FirstOrDefault().firstname + " " + filteredUser.FirstOrDefault().lastname).Trim();
                     }
@@ -704,12 +704,12 @@ namespace cti
 
                 // Display priority: server or contact name (with the number as tooltip), then the
                 // raw number, then the localized anonymous label when both are empty.
-                if (in_call_info.src_name.Count() != 0)
+                if (!string.IsNullOrEmpty(in_call_info.src_name))
                 {
                     text_number.Text = in_call_info.src_name;
                     text_number.ToolTip = in_call_info.src_number;
                 }
-                else if (in_call_info.src_number.Count() > 0)
+                else if (!string.IsNullOrEmpty(in_call_info.src_number))
                 {
                     text_number.Text = in_call_info.src_number;
                 }
@@ -917,7 +917,7 @@ namespace cti
                     // Unlike InCall, the contact numbers are compared raw, with no trimming or
                     // format_number, so a match needs exactly the same text.
                     var filteredUser = callhistory.contacts.Where(x => (x.telephone == out_call_info.dst_number) || (x.mobile == out_call_info.dst_number));
-                    if (filteredUser.FirstOrDefault() != null && out_call_info.dst_name.Count() == 0)
+                    if (filteredUser.FirstOrDefault() != null && string.IsNullOrEmpty(out_call_info.dst_name))
                     {
                         out_call_info.dst_name = (filteredUser.FirstOrDefault().firstname + " " + filteredUser.FirstOrDefault().lastname).Trim();
                     }
@@ -925,7 +925,7 @@ namespace cti
 
                 // An empty destination number with no name shows an empty cell, since there is no
                 // anonymous label here.
-                if (out_call_info.dst_name.Count() != 0)
+                if (!string.IsNullOrEmpty(out_call_info.dst_name))
                 {
                     text_number.Text = out_call_info.dst_name;
                     text_number.ToolTip = out_call_info.dst_number;
@@ -1346,14 +1346,14 @@ namespace cti
                     {
                         lst_incoming_call.Sort((a, b) =>
                         {
-                            return a.in_call_info.src_number.CompareTo(b.in_call_info.src_number);
+                            return string.Compare(a.in_call_info.src_number, b.in_call_info.src_number);
                         });
                     }
                     else
                     {
                         lst_incoming_call.Sort((a, b) =>
                         {
-                            return b.in_call_info.src_number.CompareTo(a.in_call_info.src_number);
+                            return string.Compare(b.in_call_info.src_number, a.in_call_info.src_number);
                         });
                     }
 
