@@ -338,6 +338,7 @@ namespace cti
                 this.contactsShared = cce.datas;
             }
 
+            stop_read_mevo();
             lst_virtual_msg.clear();
             lst_entry.Clear();
             mevo = _mevo;
@@ -662,9 +663,9 @@ namespace cti
 
                     string file_name = msg.id + ".wav";
 
-                    // The path is marked relative even though GetTempPath returns an absolute
-                    // folder. MediaPlayer opens it from that string.
-                    Uri uri = new Uri(tempFolderPath + file_name, UriKind.Relative);
+                    // GetTempPath returns an absolute folder, so the file is opened by an absolute
+                    // Uri.
+                    Uri uri = new Uri(tempFolderPath + file_name, UriKind.Absolute);
 
                     if (Directory.Exists(tempFolderPath) == false)
                         Directory.CreateDirectory(tempFolderPath);
@@ -707,6 +708,7 @@ namespace cti
             public void stop(object tag)
             {
                 mediaPlayer.Stop();
+                mediaPlayer.Close();
 
                 is_playing = false;
                 gp_btn_two_stop.grid_content.Visibility = Visibility.Hidden;
