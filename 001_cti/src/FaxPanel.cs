@@ -245,6 +245,7 @@ namespace cti
                 catch (Exception ex)
                 {
                     FaxPanel.log.Error("(Fax::mark_as_seen) Exception occurred when setting seen to [" + seen + "] : " + ex.Message);
+                    throw;
                 }
             }
 
@@ -297,11 +298,16 @@ namespace cti
                 }
                 catch (mcms.WindowsApiException ex)
                 {
-                    // Only RC_INVPARAM produces a popup. Any other WindowsApiException reaching
-                    // this point is dropped without a log entry.
+                    // Every WindowsApiException is logged. RC_INVPARAM is shown as an application
+                    // error, any other type as a server error.
+                    log.Error("(Fax::Call) JMCMS exception occured when dialling [" + (string)tag + "] with lineId [" + Tools.Inst.my_line_info.full_line_id_select + "] : " + ex.Message);
                     if (ex.TypeOfException == mcms.WindowsApiException.ExceptionType.RC_INVPARAM)
                     {
                         Tools.Inst.popupMessage.show("Erreur", "L'application a rencontré une erreur lors de la composition du numéro", false);
+                    }
+                    else
+                    {
+                        Tools.Inst.popupMessage.show("Erreur", "Le serveur distant a renvoyé une erreur lors de la composition du numéro", false);
                     }
                 }
                 catch (Exception ex)
@@ -406,8 +412,8 @@ namespace cti
 
             /// <summary>
             /// The row is collapsed before the server call so it disappears at once. It is made
-            /// visible again only in the WindowsApiException branch. The fax stays in
-            /// lst_outgoing_fax and is only dropped on the next refresh.
+            /// visible again if the call throws. The fax stays in lst_outgoing_fax and is only
+            /// dropped on the next refresh.
             /// </summary>
             static public void remove_outgoing_fax(object tag)
             {
@@ -429,6 +435,7 @@ namespace cti
                     catch (Exception ex)
                     {
                         log.Error("(remove_outgoing_fax) Exception when removing fax with faxid [" + ex.Message + "]");
+                        ((FaxOutgoing)tag).grid_content.Visibility = Visibility.Visible;
                         Tools.Inst.popupMessage.show("Erreur", "L'application a renvoyé un erreur lors de la suppression du fax sortant", false);
                     }
                 }
@@ -436,7 +443,7 @@ namespace cti
 
             /// <summary>
             /// Same flow as remove_outgoing_fax, but for a received fax. The row is hidden first
-            /// and shown again only if the server returns a WindowsApiException.
+            /// and shown again if the call throws.
             /// </summary>
             static public void remove_incoming_fax(object tag)
             {
@@ -457,6 +464,7 @@ namespace cti
                     }
                     catch (Exception ex)
                     {
+                        ((FaxIncoming)tag).grid_content.Visibility = Visibility.Visible;
                         log.Error("(remove_incoming_fax) Exception occured during deleting incoming fax with faxId [" + ((FaxIncoming)tag).in_fax_info.id + "] : " + ex.Message);
                         Tools.Inst.popupMessage.show("Erreur", "L'application a renvoyé un erreur lors de la suppression du fax entrant", false);
                     }
@@ -1181,8 +1189,8 @@ namespace cti
             }
             catch (Exception ex)
             {
-                // Failures here are written only to the console, with no popup and no log entry.
-                Console.WriteLine("error : " + ex.ToString());
+                // Failures here are logged, with no popup, and the current rows stay in place.
+                log.Error("(FaxPanel::Refresh_without_marker_DoWork) Exception when getting incoming and outgoing fax : " + ex.Message);
             }
         }
         private void create_tab_incoming(MouseButtonEventHandler on_click_up)
