@@ -981,16 +981,21 @@ namespace cti
 
                         if (indexTypeResult != -1)
                         {
-                            // Unlike the other two cases, the selection is made after the if and
-                            // else-if below. So a selection made in the USER branch is overwritten
-                            // by the line setting indexTypeResult.
                             if (indexTypeResult > 0)
                             {
                                 if (!listComboNoResponse.First().Equals(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_mobile")))
                                 {
                                     indexTypeResult--;
                                 }
+                                comboBoxNoResponse.SelectedIndex = indexTypeResult;
 
+                                // Number
+                                if (comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_number")))
+                                {
+                                    // Set combo box number's value
+                                    textBoxNoResponseNumber.Text = (string)forwardEntity.data.na.forwards.First().dests.First().entity.data;
+                                    textBoxNoResponseNumber.Visibility = Visibility.Visible;
+                                }
                             }
                             else if (indexTypeResult == 0)
                             {
@@ -1013,16 +1018,6 @@ namespace cti
                                         }
                                     }
                                 }
-                            }
-
-                            comboBoxNoResponse.SelectedIndex = indexTypeResult;
-
-                            // Number
-                            if (comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_number")))
-                            {
-                                // Set combo box number's value
-                                textBoxNoResponseNumber.Text = (string)forwardEntity.data.na.forwards.First().dests.First().entity.data;
-                                textBoxNoResponseNumber.Visibility = Visibility.Visible;
                             }
 
                             // This repeats the timeout assignment made above, with the same
@@ -1140,7 +1135,8 @@ namespace cti
 
         /// <summary>
         /// An empty box gets the placeholder back. If the placeholder is saved as a number,
-        /// checkPhoneNumber strips it to its digits, which may leave an empty string.
+        /// checkPhoneNumber strips it to its digits, which may leave an empty string, and
+        /// Btn_save_Click then refuses to save.
         /// </summary>
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -1232,7 +1228,7 @@ namespace cti
         #region Buttons
         /// <summary>
         /// Builds a fresh ForwardEntity from the controls and patches usr, na and busy, in that
-        /// order, with one request each. If a later request throws, the earlier ones have already
+        /// order, with one request each (none for a case left on the "other" item). If a later request throws, the earlier ones have already
         /// been sent, and the catch shows one generic failure message.
         /// </summary>
         private void Btn_save_Click(object sender, RoutedEventArgs e)
@@ -1294,6 +1290,12 @@ namespace cti
                 else if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_number")))
                 {
                     // Numero
+                    // A box left empty, or still showing the placeholder, has no digits to forward to.
+                    if (checkPhoneNumber(textBoxNumberAllIncomingCall.Text) == "")
+                    {
+                        Tools.Inst.popupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save_title"), Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save"), false);
+                        return;
+                    }
                     forwardEntity.data.usr.forwards.First().dests.First().entity.type = "E164";
                     // The text is first reduced to digits, and a leading 0 is then replaced by 33.
                     // For example, "06 12-34 56 78" gives "0612345678", which gives "33612345678".
@@ -1337,6 +1339,11 @@ namespace cti
                 }
                 else if (comboBoxBusy.SelectedValue.Equals(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_number")))
                 {
+                    if (checkPhoneNumber(textBoxNumberBusy.Text) == "")
+                    {
+                        Tools.Inst.popupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save_title"), Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save"), false);
+                        return;
+                    }
                     forwardEntity.data.busy.forwards.First().dests.First().entity.type = "E164";
                     forwardEntity.data.busy.forwards.First().dests.First().entity.data = transformto33(checkPhoneNumber(textBoxNumberBusy.Text));
                     textBoxNumberBusy.Text = transformto33(checkPhoneNumber(textBoxNumberBusy.Text));
@@ -1397,6 +1404,11 @@ namespace cti
                         Tools.Inst.popupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_timeout_title"), Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_timeout_message"), false);                        
                         return;
                     }
+                    else if (checkPhoneNumber(textBoxNoResponseNumber.Text) == "")
+                    {
+                        Tools.Inst.popupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save_title"), Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_not_save"), false);
+                        return;
+                    }
                     else
                     {
                         labelErrorForward.Visibility = Visibility.Hidden;
@@ -1415,27 +1427,32 @@ namespace cti
                     forwardEntity.data.na.forwards.First().dests.First().timeout = Int32.Parse(textBoxNoResponseTimeout.Text);
                 }
 
+                // A rule shown as the "other" item matches none of the branches above and keeps
+                // a null type: it is not sent, so the server keeps that rule as it is.
                 // Request forward usr
                 ForwardEntityFormated forwardEntityFormatedUsr = new ForwardEntityFormated();
                 // user_id is sent empty in all three requests.
                 forwardEntityFormatedUsr.user_id = "";
                 forwardEntityFormatedUsr.forward_type = "usr";
                 forwardEntityFormatedUsr.forwards = forwardEntity.data.usr.forwards;
-                Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedUsr);
+                if (forwardEntity.data.usr.forwards.First().dests.First().entity.type != null)
+                    Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedUsr);
 
                 // Request forward na
                 ForwardEntityFormated forwardEntityFormatedNa = new ForwardEntityFormated();
                 forwardEntityFormatedNa.user_id = "";
                 forwardEntityFormatedNa.forward_type = "na";
                 forwardEntityFormatedNa.forwards = forwardEntity.data.na.forwards;
-                Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedNa);
+                if (forwardEntity.data.na.forwards.First().dests.First().entity.type != null)
+                    Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedNa);
 
                 // Request forward busy
                 ForwardEntityFormated forwardEntityFormatedBusy = new ForwardEntityFormated();
                 forwardEntityFormatedBusy.user_id = "";
                 forwardEntityFormatedBusy.forward_type = "busy";
                 forwardEntityFormatedBusy.forwards = forwardEntity.data.busy.forwards;
-                Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedBusy);
+                if (forwardEntity.data.busy.forwards.First().dests.First().entity.type != null)
+                    Tools.Inst.jmcms.web_services.patchForward(forwardEntityFormatedBusy);
 
                 log.Debug("(ButtonSave_Click) Saving forward");
                 Tools.Inst.popupMessage.show(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_success_title"), Tools.Inst.get_string_db(Tools.table.language, "setting_forward_error_success_message"), false);
