@@ -83,9 +83,8 @@ namespace cti
             this.viewbox_content = new Viewbox();
             this.viewbox_content.Child = normal;
             this.viewbox_content.SizeChanged += Viewbox_content_SizeChanged;
-            // This compares references, not text: it only matches a tag that is the same string
-            // instance as this literal.
-            if (tag == (object)"")
+            // An empty string tag, whatever its instance, collapses the button.
+            if ("".Equals(tag))
             {
                 viewbox_content.Visibility = System.Windows.Visibility.Collapsed;
             }

@@ -39,7 +39,7 @@ namespace cti
                     // An empty mobile number moves the bookmark button into the mobile button's
                     // column. If phone is empty as well, mobile moves to column 4 and bookmark is
                     // hidden.
-                    if (btn.tag == null || btn.tag == ""){
+                    if (btn.tag == null || "".Equals(btn.tag)){
                         mobile_is_empty = true;
                         if(bookmark != null)
                             bookmark.viewbox_content.SetValue(Grid.ColumnProperty, 2);
@@ -48,7 +48,9 @@ namespace cti
                 else if( btn.name =="bookmark")
                     bookmark = btn;
                 else if( btn.name =="phone"){
-                    if(btn.tag == null || btn.tag == ""){
+                    if(btn.tag == null || "".Equals(btn.tag)){
+                        // Mobile takes the phone's column, so the empty phone is hidden.
+                        btn.viewbox_content.Visibility = Visibility.Collapsed;
                         mobile.viewbox_content.SetValue(Grid.ColumnProperty, 4);
                         if(bookmark != null){
                             bookmark.viewbox_content.SetValue(Grid.ColumnProperty, 2);
