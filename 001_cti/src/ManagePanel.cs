@@ -49,15 +49,20 @@ namespace cti
         DispatcherTimer dispatcherTimer = new DispatcherTimer();
 
         /// <summary>
-        /// This builds a fresh settings panel and adds it to the grid. Unlike the constructor, it
-        /// does not set setting.manage or remove the previous panel.
+        /// This builds a fresh settings panel in place of the previous one, which leaves the grid;
+        /// the menu's setting tab then opens the new panel.
         /// </summary>
         public void updateSettingPanel()
         {
+            grid_main.Children.Remove(setting_panel.grid_content);
             setting = new SettingPanel(() => { this.resize(); });
+            setting.manage = this;
             setting_panel = new DoublePanelGeneric("tab_setting_new_2", false, "setting", setting);
             setting_panel.activeSimple = true;
             grid_main.Children.Add(setting_panel.grid_content);
+            MenuLeft.Tab tab = menu_left.getTabByName("setting");
+            tab.panel = setting_panel;
+            if (tab.active) setting_panel.show();
         }
 
         /// <summary>
@@ -73,9 +78,9 @@ namespace cti
                 number = _number;
                 is_online = false;
                 grid_main = grid_main_window;
-                // At this point main has not been assigned by this constructor, so amsip gets
-                // whatever main already holds.
-                amsip.mainWindow = this.main;
+                // main is only assigned after this constructor, so amsip gets the application's
+                // main window, which builds this manager.
+                amsip.mainWindow = (MainWindow)Application.Current.MainWindow;
                 Tools.Inst.popupMessage.setPlacementTarget(grid_main_window);
                 Tools.Inst.popupMessage.setPlacementMode(System.Windows.Controls.Primitives.PlacementMode.Center);
                 dial = new DialPanel(true);
@@ -154,6 +159,7 @@ namespace cti
                 log.Error("(ManagePanel::ManagePanel) Exception when initializing ManagePanel : " + ex.Message);
                 log.Error("(ManagePanel::ManagePanel) Stacktrace " + ex.StackTrace);
                 log.Error("Erreur " + ex.ToString());
+                throw;
             }
         }
 
@@ -172,6 +178,11 @@ namespace cti
             // icons again or re-fetching every list.
             if (!this.is_online)
             {
+                // The icons of an earlier on_online are removed first, so coming back online
+                // after on_offline does not add them, or their click handlers, a second time.
+                grid_number.Children.Clear();
+                grid_number.Children.Add(number);
+                grid_disconnect.Children.Clear();
                 company.Content = Tools.Inst.jmcms.company;
                 name.Content = Tools.Inst.my_line_info.givenName + " " + Tools.Inst.my_line_info.lastName;
                 Viewbox image_phone = Tools.Inst.get_viewbox("phone");
