@@ -209,9 +209,9 @@ namespace cti
             //Combobox Alarm
             listComboAllRinging = new List<string>();
 
-            // The path is relative, so it resolves against the process working directory rather
-            // than the executable folder. GetFiles throws if that folder does not exist.
-            DirectoryInfo d = new DirectoryInfo("ringers\\ring\\");
+            // The folder is read beside the executable, as IncomingCallRinger plays from it,
+            // whatever the process working directory.
+            DirectoryInfo d = new DirectoryInfo(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "ringers\\ring\\"));
             FileInfo[] Files = d.GetFiles("*.wav");
             foreach (FileInfo file in Files)
             {
@@ -768,7 +768,7 @@ namespace cti
 
                 // This code assumes the per-user Run key exists. OpenSubKey returns null when it
                 // does not.
-                RegistryKey currentuser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using RegistryKey currentuser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
                 if (currentuser.GetValue("Pelleza CTI") != null)
                 {
@@ -785,7 +785,7 @@ namespace cti
             {
                 Tools.Inst.set_registry("dont_open_activate", "false");
 
-                RegistryKey currentuserb = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using RegistryKey currentuserb = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
                 if (currentuserb.GetValue("Pelleza CTI") != null)
                 {
