@@ -543,8 +543,8 @@ namespace mcms
         }
 
         /// <summary>
-        /// Settings bag. username, password, port and useSecureConnection are not read by this
-        /// class; Connect takes its credentials from m_win_api and uses the default port.
+        /// Settings bag. username and password are not read by this class; Connect takes its
+        /// credentials from m_win_api. port defaults to 1883, the plain MQTT port.
         /// </summary>
         public class MqttMcmsSettings
         {
