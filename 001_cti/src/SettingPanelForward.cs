@@ -1228,8 +1228,9 @@ namespace cti
         #region Buttons
         /// <summary>
         /// Builds a fresh ForwardEntity from the controls and patches usr, na and busy, in that
-        /// order, with one request each (none for a case left on the "other" item). If a later request throws, the earlier ones have already
-        /// been sent, and the catch shows one generic failure message.
+        /// order, with one request each (none for a case left on the "other" item). If a later
+        /// request throws, the earlier ones have already been sent, and the catch shows one
+        /// generic failure message.
         /// </summary>
         private void Btn_save_Click(object sender, RoutedEventArgs e)
         {           
