@@ -15,7 +15,7 @@ namespace cti
             border = new Rectangle();
             border.RadiusX = cti.Tools.Inst.get_double_db("border_generic_radius");
             border.RadiusY = cti.Tools.Inst.get_double_db("border_generic_radius");
-            border.Stroke = (Brush)cti.Tools.Inst.get_color_db("border_generic_color");
+            border.Stroke = cti.Tools.Inst.get_color_db("border_generic_color");
             border.StrokeThickness = cti.Tools.Inst.get_double_db("border_generic_thickness");
         }
         public Rectangle get_border()

@@ -41,7 +41,7 @@ namespace cti
 
             grid_content = new Grid();
             grid_content.Margin = Tools.Inst.get_thickness_db("menu_left_grid_margin");
-            grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_grid_bg_color");
+            grid_content.Background = Tools.Inst.get_color_db("menu_left_grid_bg_color");
             Grid.SetColumn(grid_content, 0);
             Grid.SetRow(grid_content, 1);
             Grid.SetRowSpan(grid_content, 2);
@@ -118,7 +118,7 @@ namespace cti
                         {
                             tab.panel.show();
                             tab.panel.focus();
-                            tab.grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_active_color");
+                            tab.grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_active_color");
                             tab.active = true;
                             name_active_tab = tab.name;
                         }
@@ -134,11 +134,11 @@ namespace cti
                         // set in the Tab constructor.
                         if (tab.name == "setting")
                         {
-                            tab.grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_setting_color");
+                            tab.grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_setting_color");
                         }
                         else
                         {
-                            tab.grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_inactive_color");
+                            tab.grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_inactive_color");
                         }
                         tab.active = false;
                     }
@@ -282,24 +282,24 @@ namespace cti
 
                 if (active)
                 {
-                    grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_active_color");
+                    grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_active_color");
                 }
                 else
                 {
-                    grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_inactive_color");
+                    grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_inactive_color");
                 }
 
                 if (name == "setting" & active)
                 {
-                    grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_active_color");
+                    grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_active_color");
                 }
                 else if (name == "setting")
                 {
-                    grid_content.Background = (Brush)Tools.Inst.get_color_db("menu_left_tab_setting_color");
+                    grid_content.Background = Tools.Inst.get_color_db("menu_left_tab_setting_color");
                 }
 
                 this.img_tab = Tools.Inst.get_viewbox(name_img);
-                this.img_tab.Height = (Tools.Inst.get_double_db("active_call_img_height_ratio") * (double)(grid_content.ActualHeight * (grid_content.RowDefinitions.ElementAt(0).ActualHeight / grid_content.ActualHeight))) / 100;
+                this.img_tab.Height = (Tools.Inst.get_double_db("active_call_img_height_ratio") * (grid_content.ActualHeight * (grid_content.RowDefinitions.ElementAt(0).ActualHeight / grid_content.ActualHeight))) / 100;
                 Grid.SetColumnSpan(this.img_tab, 2);
                 Grid.SetRowSpan(this.img_tab, 2);
                 grid_content.Children.Add(this.img_tab);
@@ -307,14 +307,14 @@ namespace cti
 
                 bagde_border = new Border();
                 bagde_border.Margin = new Thickness(0, 0, 5, 0);
-                bagde_border.Background = (Brush)Tools.Inst.get_color_db("badge_notification_background_color");
+                bagde_border.Background = Tools.Inst.get_color_db("badge_notification_background_color");
                 Grid.SetColumn(bagde_border, 1);
                 Grid.SetColumnSpan(bagde_border, 2);
                 grid_content.Children.Add(bagde_border);
 
 
                 badge_numer = new TextBlock();
-                badge_numer.Foreground = (Brush)Tools.Inst.get_color_db("badge_notification_text_color");
+                badge_numer.Foreground = Tools.Inst.get_color_db("badge_notification_text_color");
                 badge_numer.HorizontalAlignment = HorizontalAlignment.Center;
                 badge_numer.VerticalAlignment = VerticalAlignment.Center;
                 bagde_border.Child = badge_numer;
