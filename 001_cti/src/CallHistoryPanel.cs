@@ -317,7 +317,6 @@ namespace cti
             {
                 incoming_calls = Tools.Inst.jmcms.web_services.incoming_call.data;
                 outgoing_calls = Tools.Inst.jmcms.web_services.outgoing_call.data;
-                var tmp = new List<string>();
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {

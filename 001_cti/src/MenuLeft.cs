@@ -201,7 +201,6 @@ namespace cti
                 if(item.name == "dial")
                 {
                     click_tab_menu_left(item.grid_content, null);
-                    DialPanel dail_panel = (DialPanel)item.panel.i_panel;
 
                 }
             });
