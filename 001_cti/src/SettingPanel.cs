@@ -150,7 +150,7 @@ namespace cti
         /// </summary>
         public void SetComboBoxValue()
         {
-            forward.SetComboBoxValue2();
+            forward.LoadForwardRules();
         }
 
         private void set_connected(bool connected)

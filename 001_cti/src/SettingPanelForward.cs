@@ -19,7 +19,7 @@ namespace cti
     /// <summary>
     /// Settings panel for call forwarding in three cases: all incoming calls (usr), busy (busy) and
     /// no answer (na). It builds its WPF tree itself, loads the rules from the web service in
-    /// SetComboBoxValue2 and sends them back in Btn_save_Click.
+    /// LoadForwardRules and sends them back in Btn_save_Click.
     /// </summary>
     class SettingPanelForward
     {
@@ -189,7 +189,7 @@ namespace cti
 
             // Combo box
             listComboAllIncomingCall = new List<string>();
-            // Base order: my phone, voicemail, number. SetComboBoxValue2 inserts mobile at index 0
+            // Base order: my phone, voicemail, number. LoadForwardRules inserts mobile at index 0
             // and may append other at the end. Its index arithmetic depends on this order.
             listComboAllIncomingCall.Add(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_my_phone"));
             listComboAllIncomingCall.Add(Tools.Inst.get_string_db(Tools.table.language, "setting_forward_combobox_mevo"));
@@ -213,7 +213,7 @@ namespace cti
             // Nom du destinataire            
             textBlockNameAllIncomingCall = new TextBlock();
             // The label text is literal French, not looked up in the language table.
-            // SetComboBoxValue2 switches it between "Nom " and "Numéro ".
+            // LoadForwardRules switches it between "Nom " and "Numéro ".
             textBlockNameAllIncomingCall.Text = "Nom ";
             textBlockNameAllIncomingCall.FontSize = Tools.Inst.get_double_db("forward_setting_panel_radio_button_font_size");
             textBlockNameAllIncomingCall.Foreground = (Brush)new BrushConverter().ConvertFrom("#78b957");
@@ -585,7 +585,7 @@ namespace cti
             Console.WriteLine("Grid_control_container_SizeChanged height : "+ grid_control_container.ActualHeight);
             Console.WriteLine("Grid_control_container_SizeChanged width: " + grid_control_container.ActualWidth);
 
-            SetComboBoxValue2();
+            LoadForwardRules();
 
             // In the narrow layout, the first column is pinned to 200 px and the three combo boxes
             // and the timeout box are hidden. The hidden combos still drive what Btn_save_Click
@@ -622,7 +622,7 @@ namespace cti
         /// called on focus() and on every SizeChanged of the container, so each resize makes both
         /// service calls again.
         /// </summary>
-        public void SetComboBoxValue2()
+        public void LoadForwardRules()
         {
 
             // Stays null when no user_id is set. In that case no mobile item is added to any list.
@@ -1062,16 +1062,16 @@ namespace cti
                 // generic catch below. Both catches show a popup and log the error, and neither
                 // rethrows.
                 Tools.Inst.GetPopupMessage.show("ERREUR", "Le serveur distant à renvoyé une erreur pendant la récupération des renvois d'appels", false);
-                log.Error("(SetComboBoxValue2) JMCMSExeption occured when getting Forwward : " + ex_jmcms.Message);
-                log.Error("(SetComboBoxValue2) JMCMSExeption stacktrace : " + ex_jmcms.StackTrace);
+                log.Error("(LoadForwardRules) JMCMSExeption occured when getting Forwward : " + ex_jmcms.Message);
+                log.Error("(LoadForwardRules) JMCMSExeption stacktrace : " + ex_jmcms.StackTrace);
             }
             catch (Exception ex)
             {
 
                 Tools.Inst.GetPopupMessage.show("ERREUR", "L'application a rencontré une erreur pendant les récupération des renvois d'appels", false);
-                log.Error("(SetComboBoxValue2) Exception occured when selecting item : " + ex.Message);
-                log.Error("(SetComboBoxValue2) Stacktrace : " + ex.StackTrace);
-                log.Error("(SetComboBoxValue2) String : " + ex.ToString());
+                log.Error("(LoadForwardRules) Exception occured when selecting item : " + ex.Message);
+                log.Error("(LoadForwardRules) Stacktrace : " + ex.StackTrace);
+                log.Error("(LoadForwardRules) String : " + ex.ToString());
             }
 
         }
@@ -1161,7 +1161,7 @@ namespace cti
             log.Debug("(SettingPanelForward) Focus");
             labelErrorForward.Text = "";
             labelErrorForward.Visibility = Visibility.Hidden;
-            SetComboBoxValue2();
+            LoadForwardRules();
         }
 
         #region utils
@@ -1356,7 +1356,7 @@ namespace cti
                 {
                     forwardEntity.data.na.forwards.First().dests.First().entity.type = "NONE";
                     forwardEntity.data.na.forwards.First().dests.First().entity.data = "";
-                    // -1 is the value for "no timeout". On load, SetComboBoxValue2 turns -1 back
+                    // -1 is the value for "no timeout". On load, LoadForwardRules turns -1 back
                     // into "0".
                     forwardEntity.data.na.forwards.First().dests.First().timeout = -1;
                     textBoxNoResponseNumber.Clear();
