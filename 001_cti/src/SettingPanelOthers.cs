@@ -277,7 +277,7 @@ namespace cti
 
             // Losing mouse capture on the ringing row stops any preview, so a tone does not keep
             // playing after the user moves on.
-            gridRinging.LostMouseCapture += new MouseEventHandler(ComboBoxClose_LostFocus);
+            gridRinging.LostMouseCapture += new MouseEventHandler(GridRinging_LostMouseCapture);
             gp_btn_two = new GroupButtonImage(gp_btn_two_stop_list);
             gp_btn_two.grid_content.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             gp_btn_two.grid_content.Margin = new Thickness(90, 0, 0, 0);
@@ -809,7 +809,7 @@ namespace cti
         /// The signature matches a MouseEventHandler because MouseEventArgs derives from
         /// RoutedEventArgs. It is wired to LostMouseCapture, not to a focus event.
         /// </summary>
-        private void ComboBoxClose_LostFocus(object sender, RoutedEventArgs e)
+        private void GridRinging_LostMouseCapture(object sender, RoutedEventArgs e)
         {
             stop(null);
         }
