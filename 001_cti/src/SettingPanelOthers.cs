@@ -265,20 +265,17 @@ namespace cti
 
 
 
-            List<ButtonImage> gp_btn_two_stop_list = new List<ButtonImage>();
-            // The names are crossed. gp_btn_two_stop_list holds the play button and becomes
-            // gp_btn_two, which is shown first. gp_btn_two_list holds the stop button and becomes
-            // gp_btn_two_stop, which starts collapsed.
-            gp_btn_two_stop_list.Add(new ButtonImage("retrieve", Tools.Inst.get_string_db(Tools.table.language, "tool_tip_play_ring"), play, this));
-
             List<ButtonImage> gp_btn_two_list = new List<ButtonImage>();
-            gp_btn_two_list.Add(new ButtonImage("stop", Tools.Inst.get_string_db(Tools.table.language, "tool_tip_play_ring"), stop, this));
+            gp_btn_two_list.Add(new ButtonImage("retrieve", Tools.Inst.get_string_db(Tools.table.language, "tool_tip_play_ring"), play, this));
+
+            List<ButtonImage> gp_btn_two_stop_list = new List<ButtonImage>();
+            gp_btn_two_stop_list.Add(new ButtonImage("stop", Tools.Inst.get_string_db(Tools.table.language, "tool_tip_play_ring"), stop, this));
 
 
             // Losing mouse capture on the ringing row stops any preview, so a tone does not keep
             // playing after the user moves on.
             gridRinging.LostMouseCapture += new MouseEventHandler(GridRinging_LostMouseCapture);
-            gp_btn_two = new GroupButtonImage(gp_btn_two_stop_list);
+            gp_btn_two = new GroupButtonImage(gp_btn_two_list);
             gp_btn_two.grid_content.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             gp_btn_two.grid_content.Margin = new Thickness(90, 0, 0, 0);
             // gridRinging.Height is never set, so it is NaN. A comparison with NaN is always
@@ -293,7 +290,7 @@ namespace cti
                 gp_btn_two.grid_content.Height = gridRinging.Height;
             }
           
-            gp_btn_two_stop = new GroupButtonImage(gp_btn_two_list);
+            gp_btn_two_stop = new GroupButtonImage(gp_btn_two_stop_list);
             // The stop group starts collapsed. play() and stop() swap the visibility of the two
             // groups.
             gp_btn_two_stop.grid_content.Visibility = System.Windows.Visibility.Collapsed;
