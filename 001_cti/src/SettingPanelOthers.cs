@@ -782,16 +782,16 @@ namespace cti
             {
                 Tools.Inst.set_registry("dont_open_activate", "false");
 
-                using RegistryKey currentuserb = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using RegistryKey currentuser = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
-                if (currentuserb.GetValue("Pelleza CTI") != null)
+                if (currentuser.GetValue("Pelleza CTI") != null)
                 {
-                    currentuserb.DeleteValue("Pelleza CTI");
+                    currentuser.DeleteValue("Pelleza CTI");
                 }
 
                 // The path is quoted so that a folder containing spaces is still read as one
                 // program path at login.
-                currentuserb.SetValue("Pelleza Softphone", "\"" + Environment.ProcessPath + "\"");
+                currentuser.SetValue("Pelleza Softphone", "\"" + Environment.ProcessPath + "\"");
 
             }
 
