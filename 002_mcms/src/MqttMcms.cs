@@ -121,9 +121,6 @@ namespace mcms
                     throw new Exception("m_settings.brokerHostName can't be null");
                 }
 
-                // ue is created but never used.
-                WebServices.UserEntity ue = new WebServices.UserEntity();
-
                 m_mqtt_client = new MqttClient(m_settings.brokerHostName, m_settings.port, m_settings.useSecureConnection, null, null, MqttSslProtocols.TLSv1_2);
                 // Each handler is removed before it is added, so calling Init again on the same
                 // client never stacks handlers. Here each client is new, so the removal only
