@@ -919,8 +919,6 @@ namespace mcms
         {
             try
             {
-                string lh_json;
-
                 StringBuilder sb = new StringBuilder();
                 StringWriter sw = new StringWriter(sb);
                 using (JsonWriter writer = new JsonTextWriter(sw))
@@ -952,11 +950,6 @@ namespace mcms
                     writer.WriteEndArray();
                     writer.WriteEndObject();
                     writer.WriteEndObject();
-                    
-
-                    // writer.ToString() returns the type name, not the JSON. The payload is taken
-                    // from sb below, after the writer has been disposed and flushed.
-                    lh_json = writer.ToString();
                 }
                 string json = sb.ToString();
                 string external_line_id = m_win_api.getExternalIdForRC(m_line_id);
@@ -989,8 +982,6 @@ namespace mcms
         {
             try
             {
-                string lh_json;
-
                 StringBuilder sb = new StringBuilder();
                 StringWriter sw = new StringWriter(sb);
                 using (JsonWriter writer = new JsonTextWriter(sw))
@@ -1012,9 +1003,6 @@ namespace mcms
                     writer.WriteEndArray();
                     writer.WriteEndObject();
                     writer.WriteEndObject();
-
-                    lh_json = writer.ToString();
-
                 }
                 string json = sb.ToString();
                 string external_line_id = m_win_api.getExternalIdForRC(m_line_id);
