@@ -1527,8 +1527,6 @@ namespace mcms
         /// <returns></returns>
         public String WriteJson(KeyValuePair<String, String> p_type, Dictionary<String, String> p_params)
         {
-            String json = null;
-
             try
             {
                 StringBuilder sb = new StringBuilder();
@@ -1552,9 +1550,6 @@ namespace mcms
                     }
                     writer.WriteEndObject();
                     writer.WriteEndObject();
-                    // This holds the writer's type name and is discarded. The JSON comes from sb
-                    // once the using block has flushed the writer.
-                    json = writer.ToString();
                 }
                 string output = sb.ToString();
 
