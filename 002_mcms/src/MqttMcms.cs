@@ -1551,9 +1551,7 @@ namespace mcms
                     writer.WriteEndObject();
                     writer.WriteEndObject();
                 }
-                string output = sb.ToString();
-
-                return output;
+                return sb.ToString();
             }
             catch (JsonException e)
             {
