@@ -334,8 +334,6 @@ namespace mcms
                 m_cnxstate = CnxStates.Connected;
 
                 string external_line_id = m_win_api.getExternalIdForRC(m_line_id);
-                // Both ids are computed from m_line_id; external_user_id is not used below.
-                string external_user_id = m_win_api.getExternalIdForRC(m_line_id);
                 // Only the event topic is prefixed with "/" + ServerMcms, giving for example
                 // "/srv/event/42". The phone and keep-alive topics are unprefixed: "/phone/rc/42"
                 // and "/keepalive/42".
@@ -390,7 +388,6 @@ namespace mcms
         public async void RefreshSub(bool do_cti)
         {
             string external_line_id = m_win_api.getExternalIdForRC(m_line_id);
-            string external_user_id = m_win_api.getExternalIdForRC(m_line_id);
             String topic_event = "/" + m_win_api.ServerMcms + TopicMqtt.topicEventMcms.Replace("#lineid#", external_line_id);
             String topic_phone = TopicMqtt.topicPhone.Replace("#lineid#", external_line_id);
             // Built from m_userId even when it is null. Replace with a null value substitutes an
@@ -413,7 +410,6 @@ namespace mcms
             m_line_id = m_win_api.getMyLineInfo().line_id_select;
 
             external_line_id = m_win_api.getExternalIdForRC(m_line_id);
-            external_user_id = m_win_api.getExternalIdForRC(m_line_id);
             topic_event = "/" + m_win_api.ServerMcms + TopicMqtt.topicEventMcms.Replace("#lineid#", external_line_id);
             topic_phone = TopicMqtt.topicPhone.Replace("#lineid#", external_line_id);
             topic_keep = TopicMqtt.topicKeepMcms.Replace("#lineid#", external_line_id);
