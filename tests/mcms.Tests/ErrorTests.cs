@@ -5,7 +5,7 @@ using State = mcms.WindowsApi.CallInfo.State;
 
 namespace mcms.Tests;
 
-/// <summary>The error paths the jobs rest on.</summary>
+/// <summary>The error paths of the library.</summary>
 public class ErrorTests : ServerTest
 {
     [Theory]

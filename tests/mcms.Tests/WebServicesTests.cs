@@ -3,7 +3,7 @@ using Xunit;
 
 namespace mcms.Tests;
 
-/// <summary>Login, configuration and the web-service jobs of the panels, through WindowsApi.web_services.</summary>
+/// <summary>Login, configuration and the web-service requests of the panels, through WindowsApi.web_services.</summary>
 public class WebServicesTests : ServerTest
 {
     WebServicesApi ws => api.web_services;
