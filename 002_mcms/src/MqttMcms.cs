@@ -833,15 +833,14 @@ namespace mcms
         }
         
         /// <summary>
-        /// Overload of convertJsonEventToCallPhoneInfo chosen by argument type. It returns an empty
-        /// session when the event is null.
+        /// Converts a softphone session event. It returns an empty session when the event is null.
         /// </summary>
-        public WindowsApi.SoftphoneSession convertJsonEventToCallPhoneInfo(SoftphoneSessionJsonEvent p_json_event)
+        public WindowsApi.SoftphoneSession convertJsonEventToSoftphoneSession(SoftphoneSessionJsonEvent p_json_event)
         {
             WindowsApi.SoftphoneSession res = new WindowsApi.SoftphoneSession();
             if (p_json_event == null)
             {
-                log.Error("(MqttMcms::convertJsonEventToCallPhoneInfo) p_json_event.parameters is null");
+                log.Error("(MqttMcms::convertJsonEventToSoftphoneSession) p_json_event.parameters is null");
                 return res;
             }
             res.id = p_json_event.Id;

@@ -33,7 +33,7 @@ namespace mcms
                 }
                 if (e.Topic.StartsWith(TopicMqtt.topicSoftphone.Replace("#userid#", "")))
                 {
-                    WindowsApi.SoftphoneSession session = convertJsonEventToCallPhoneInfo(message.ToObject<SoftphoneSessionJsonEvent>());
+                    WindowsApi.SoftphoneSession session = convertJsonEventToSoftphoneSession(message.ToObject<SoftphoneSessionJsonEvent>());
                     log.Debug("(MqttMcms::mqttClient_MqttMsgPublishReceived) Softphone session [" + session.id + "] state [" + session.state + "]");
                     if (OnSession != null)
                         OnSession();
