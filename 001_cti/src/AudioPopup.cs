@@ -312,10 +312,10 @@ namespace cti
                ManagePanel.amsip.saveAudioInOut(comboBoxAudioIn.SelectedIndex, comboBoxAudioOut.SelectedIndex);
                hide();
             }
-            catch (mcms.WindowsApiException Wae)
+            catch (mcms.WindowsApiException ex)
             {
-                log.Error("(AddContactPopup::buttonOK_Click) JMCMS exception occurend when adding contact : "+Wae.Message);
-                this.setErrorMessage("Le serveur distant a renvoyée une erreur lors de l'ajout du contact : "+Wae.Message, true);
+                log.Error("(AddContactPopup::buttonOK_Click) JMCMS exception occurend when adding contact : "+ex.Message);
+                this.setErrorMessage("Le serveur distant a renvoyée une erreur lors de l'ajout du contact : "+ex.Message, true);
                 return;
             }
             catch(Exception exc)
