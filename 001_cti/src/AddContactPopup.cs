@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace cti
 {
-    class AddContactPopup : PopUpGeneric2
+    class AddContactPopup : PopUpGenericModal
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(AddContactPopup));
         public Grid grid_form;
@@ -422,7 +422,7 @@ namespace cti
             this.grid_content.Children.Add(this.grid_form);
             this.grid_content.Background = Brushes.White;
 
-            // Spans the background over the column and row layout defined by PopUpGeneric2 for
+            // Spans the background over the column and row layout defined by PopUpGenericModal for
             // grid_backgroud.
             Grid.SetColumnSpan(this.grid_backgroud, 4);
             Grid.SetRowSpan(this.grid_backgroud, 3);

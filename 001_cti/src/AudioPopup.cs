@@ -12,7 +12,7 @@ namespace cti
     /// Popup for choosing the audio output and input devices. Positions in the engine's device
     /// lists are stored in the registry and passed to the engine.
     /// </summary>
-    class AudioPopup : PopUpGeneric2
+    class AudioPopup : PopUpGenericModal
     {
         public Grid grid_form;
         public Grid grid_user_info;

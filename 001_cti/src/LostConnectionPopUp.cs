@@ -9,7 +9,7 @@ using System.Windows.Shapes;
 
 namespace cti
 {
-    public class LostConnectionPopUp : PopUpGeneric2
+    public class LostConnectionPopUp : PopUpGenericModal
     {
 
         private static readonly ILog log = LogManager.GetLogger(typeof(AddContactPopup));

@@ -6,7 +6,7 @@ using System.Windows.Input;
 
 namespace cti
 {
-    public class PopUpGeneric2
+    public class PopUpGenericModal
     {
 
         public bool is_show;
@@ -20,7 +20,7 @@ namespace cti
         /// Unlike PopUpGeneric, the backdrop has no click handler here, so clicking outside does
         /// not close the popup. Only an explicit hide() does.
         /// </summary>
-        public PopUpGeneric2()
+        public PopUpGenericModal()
         {
             grid_content = new Grid();
             grid_content.MouseLeftButtonUp += new MouseButtonEventHandler(Grid_content_MouseLeftButtonUp);
