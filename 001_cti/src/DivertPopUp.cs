@@ -69,7 +69,7 @@ namespace cti
             title_tab_perso.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
             title_tab_perso.Text = Tools.Inst.get_string_db(Tools.table.language, "directory_perso_title_tab");
             content_tab_perso = new Grid();
-            lst_tab.Add(new TabPanel.Tab(true, title_tab_perso as Object, content_tab_perso, "perso", on_click_up , null));
+            lst_tab.Add(new TabPanel.Tab(true, title_tab_perso, content_tab_perso, "perso", on_click_up , null));
         }
 
         public void init(ContactUserEntity lst_contact_perso)
@@ -91,14 +91,14 @@ namespace cti
             title_tab_shared.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
             title_tab_shared.Text = Tools.Inst.get_string_db(Tools.table.language, "directory_shared_title_tab");
             content_tab_shared = new Grid();
-            lst_tab.Add(new TabPanel.Tab(false, title_tab_shared as Object, content_tab_shared, "shared", on_click_up, null));
+            lst_tab.Add(new TabPanel.Tab(false, title_tab_shared, content_tab_shared, "shared", on_click_up, null));
         }
 
         void create_tab_dial(MouseButtonEventHandler on_click_up)
         {
             img_tab_dial = Tools.Inst.get_viewbox("tab_dial");
             dial = new DialPanel(false);
-            lst_tab.Add(new TabPanel.Tab(false, img_tab_dial as Object, dial.grid_content, "dial", on_click_up, dial.show ));
+            lst_tab.Add(new TabPanel.Tab(false, img_tab_dial, dial.grid_content, "dial", on_click_up, dial.show ));
         }
 
         public void resize()
