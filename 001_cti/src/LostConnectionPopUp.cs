@@ -55,7 +55,7 @@ namespace cti
         /// </summary>
         public void setControls()
         {
-            grid_form.Background = (Brush)(SolidColorBrush)new BrushConverter().ConvertFrom("#f6f6f6");
+            grid_form.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#f6f6f6");
             grid_form.RowDefinitions.Add(new RowDefinition());
             grid_form.RowDefinitions.Last().Height = new GridLength(30, GridUnitType.Pixel);
             grid_form.RowDefinitions.Add(new RowDefinition());
@@ -70,14 +70,14 @@ namespace cti
             grid_form.Children.Add(rectangle_title);
 
             textblock_add_contact.Text = "Problème de Réseau";
-            textblock_add_contact.Foreground = (Brush)(SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
+            textblock_add_contact.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
             textblock_add_contact.VerticalAlignment = VerticalAlignment.Center;
             textblock_add_contact.Margin = new Thickness(30, 0, 0, 0);
 
             Grid.SetRow(textblock_add_contact, 0);
             grid_form.Children.Add(textblock_add_contact);
 
-            grid_user_info.Background = (Brush)(SolidColorBrush)new BrushConverter().ConvertFrom("#f6f6f6");
+            grid_user_info.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#f6f6f6");
             grid_user_info.Margin = new Thickness(20, 0, 10, 0);
             Grid.SetRow(grid_user_info, 1);
             grid_form.Children.Add(grid_user_info);
@@ -103,7 +103,7 @@ namespace cti
 
             grid_content.Children.Add(grid_form);
 
-            grid_content.Background = (Brush)Brushes.White;
+            grid_content.Background = Brushes.White;
             // The spans let the backdrop cover a parent grid of up to 4 columns by 3 rows.
             Grid.SetColumnSpan(grid_backgroud, 4);
             Grid.SetRowSpan(grid_backgroud, 3);
