@@ -217,7 +217,7 @@ namespace cti
                     return;
                 }
                     
-                if (Tools.Inst.GetPopupMessage.show("Confirmation", "Voulez vous supprimer tous vos messages vocaux ?", true) == 0)
+                if (Tools.Inst.GetPopupMessage.show("Confirmation", "Voulez vous supprimer tous vos messages vocaux ?", true) == Tools.PopupMessage.Type.Yes)
                 {
                     
                     // Every listed id is sent in one call. The local list is cleared only when
@@ -771,7 +771,7 @@ namespace cti
 
             public void remove_mevo(object tag)
             {
-                if (Tools.Inst.GetPopupMessage.show("Confirmation", "Voulez vous supprimer ce message vocal ? ", true) == 0)
+                if (Tools.Inst.GetPopupMessage.show("Confirmation", "Voulez vous supprimer ce message vocal ? ", true) == Tools.PopupMessage.Type.Yes)
                 {
                     ((MevoEntry)tag).grid_content.Visibility = Visibility.Hidden;
                     try
