@@ -331,11 +331,11 @@ namespace cti
             }
 
             // Unlike GetContactUser above, a failure here is not caught and propagates to the
-            // caller of init. If cce is null, the previously loaded shared contacts stay in use.
-            ContactCompanyEntity cce = Tools.Inst.jmcms.web_services.GetContactCompany();
-            if (cce != null)
+            // caller of init. If contactsCompanyEntity is null, the previously loaded shared contacts stay in use.
+            ContactCompanyEntity contactsCompanyEntity = Tools.Inst.jmcms.web_services.GetContactCompany();
+            if (contactsCompanyEntity != null)
             {
-                this.contactsShared = cce.datas;
+                this.contactsShared = contactsCompanyEntity.datas;
             }
 
             stop_read_mevo();
@@ -479,26 +479,26 @@ namespace cti
                     // Contact numbers go through format_number before comparison, but
                     // msg.caller_number is compared as stored. A match only happens when the
                     // server's caller number already has the formatted shape.
-                    IEnumerable<DataContactUser> ctu = mevopanel.contactsUser.Where(x =>
+                    IEnumerable<DataContactUser> filteredUser = mevopanel.contactsUser.Where(x =>
                     (x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())) == msg.caller_number ||
                     (x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)) == msg.caller_number);
 
-                    IEnumerable<DataContactCompany> ccs = mevopanel.contactsShared.Where(x =>
+                    IEnumerable<DataContactCompany> filteredCompany = mevopanel.contactsShared.Where(x =>
                     (x.telephone == null ? "" : Tools.Inst.format_number(x.telephone.Trim())) == msg.caller_number ||
                     (x.mobile == null ? "" : Tools.Inst.format_number(x.mobile)) == msg.caller_number ||
                     (x.s164 == null ? "" : Tools.Inst.format_number(x.s164)) == msg.caller_number);
 
                     // Personal contacts take precedence over shared ones. When several contacts
                     // share a number, the first in list order wins.
-                    if (ctu.FirstOrDefault() != null)
+                    if (filteredUser.FirstOrDefault() != null)
                     {
                         // Trim removes the lone space left when either firstname or lastname is
                         // empty.
-                        text_number.Text = (ctu.FirstOrDefault().firstname + " " + ctu.FirstOrDefault().lastname).Trim();
+                        text_number.Text = (filteredUser.FirstOrDefault().firstname + " " + filteredUser.FirstOrDefault().lastname).Trim();
                     }
-                    else if (ccs.FirstOrDefault() != null)
+                    else if (filteredCompany.FirstOrDefault() != null)
                     {
-                        text_number.Text = (ccs.FirstOrDefault().firstname + " " + ccs.FirstOrDefault().lastname).Trim();
+                        text_number.Text = (filteredCompany.FirstOrDefault().firstname + " " + filteredCompany.FirstOrDefault().lastname).Trim();
                     }
                     else
                     {
