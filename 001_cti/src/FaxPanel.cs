@@ -1348,7 +1348,7 @@ namespace cti
         /// Counts unseen faxes among the loaded rows. After init these are only the faxes that
         /// passed the recycled_date filter.
         /// </summary>
-        private int count_unseen_mevo()
+        private int count_unseen_fax()
         {
             int count = 0;
             foreach (FaxPanel.FaxIncoming fax in lst_incoming_fax)
