@@ -501,10 +501,10 @@ namespace cti
             public DataIncomingFax in_fax_info;
             public GroupButtonImage gp_btn_img;
 
-            public FaxIncoming(DataIncomingFax _call_info, FaxPanel _faxpanel)
+            public FaxIncoming(DataIncomingFax _fax_info, FaxPanel _faxpanel)
             {
                 faxpanel = _faxpanel;
-                in_fax_info = _call_info;
+                in_fax_info = _fax_info;
                 // date_stop is shown as day/month/two-digit year plus 24-hour time. For example, 5
                 // March 2024 at 14:07 shows as "05/03/24 14:07".
                 text_date.Text = string.Format("{0:dd/MM/yy HH:mm}", in_fax_info.date_stop);
@@ -592,9 +592,9 @@ namespace cti
             /// Row for a sent fax. Only removal is offered, and the row keeps no reference to the
             /// panel.
             /// </summary>
-            public FaxOutgoing(DataOutgoingFax _call_info)
+            public FaxOutgoing(DataOutgoingFax _fax_info)
             {
-                out_fax_info = _call_info;
+                out_fax_info = _fax_info;
                 text_date.Text = string.Format("{0:dd/MM/yy HH:mm}", out_fax_info.date_stop);
 
                 if (out_fax_info.src_number.Count() != 0)
