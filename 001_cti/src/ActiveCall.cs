@@ -300,10 +300,10 @@ namespace cti
         internal void on_click_answer(object tag)
         {
             log.Debug("(ActiveCall::on_click_answer) rcAnser for lineId [" + Tools.Inst.my_line_info.full_line_id_select + "]");
-            bool actiPuhelin = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
             // Both the built-in phone and the telephone activation setting must be on for the SIP
             // path. Otherwise the remote line is driven through jmcms.
-            if (MainWindow.activCTI && actiPuhelin)
+            if (MainWindow.activCTI && telActivation)
             {
                 ManagePanel.call_panel.active_call.answer_call();
             }
@@ -318,9 +318,9 @@ namespace cti
         internal void on_click_close(object tag)
         {
             log.Debug("(ActiveCall::on_click_close) rcClose for lineId [" + Tools.Inst.my_line_info.line_id_select + "]");
-            bool actiPuhelin = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
             
-            if (MainWindow.activCTI && actiPuhelin)
+            if (MainWindow.activCTI && telActivation)
             {
                 // On the SIP path the button tag is the remote number as a string, and on the line
                 // path it is the ulong callId. Each cast must match the tag gen_gp_btn_img gave
@@ -350,9 +350,9 @@ namespace cti
         public void set_hold_retrieve(object tag)
         {
             log.Debug("(ActiveCall::set_hold_retrieve) rcHold for lineId [" + Tools.Inst.my_line_info.line_id_select + "]");
-            bool actiPuhelin = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
 
-            if (MainWindow.activCTI && actiPuhelin)
+            if (MainWindow.activCTI && telActivation)
             {
                 // Calls not on hold are put on hold and held calls are retrieved; when a SipCall
                 // is passed, only that held call is retrieved. AmsipSessionHold is used for both
@@ -435,8 +435,8 @@ namespace cti
                
                 if (num != null && num != "" && MainWindow.call_sip < nb) 
                 {
-                    bool actiPuhelin = Tools.Inst.get_telephone_activation();
-                    if (MainWindow.activCTI && actiPuhelin)
+                    bool telActivation = Tools.Inst.get_telephone_activation();
+                    if (MainWindow.activCTI && telActivation)
                     {
                         /* si besoin de mettre en pause la session en cours
                          *  effectuer l'appel avec la procedure 
@@ -486,8 +486,8 @@ namespace cti
 
                 if ( MainWindow.call_sip < nb)
                 {
-                    bool actiPuhelin = Tools.Inst.get_telephone_activation();
-                    if (MainWindow.activCTI && actiPuhelin)
+                    bool telActivation = Tools.Inst.get_telephone_activation();
+                    if (MainWindow.activCTI && telActivation)
                     {
                         /* si besoin de mettre en pause l'appel en cours
                          *  faire le hold et prendre l;appel entrant...
@@ -683,9 +683,9 @@ namespace cti
 
         private GroupButtonImage gen_gp_btn_img(CallInfo active_call)
         {
-            bool actiPuhelin = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
             
-            if (MainWindow.activCTI && actiPuhelin)
+            if (MainWindow.activCTI && telActivation)
             {
                 switch (active_call.state)
                 {
