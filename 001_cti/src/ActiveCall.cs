@@ -363,11 +363,11 @@ namespace cti
                     if (sc.audio_isonhold == 0)
                     {
 
-                        foreach (CallInfo ciac in MainWindow.active_call)
+                        foreach (CallInfo active_call_info in MainWindow.active_call)
                         {
-                            if (ciac.otherInfoNumber ==sc.RemoteCallerNumber)
+                            if (active_call_info.otherInfoNumber ==sc.RemoteCallerNumber)
                             {
-                                p_callsInfo = ciac;
+                                p_callsInfo = active_call_info;
                             }
                         }
                         // Hold
@@ -383,11 +383,11 @@ namespace cti
                     }
                     else if (!(tag is SipCall) || tag == sc)
                     {
-                        foreach (CallInfo chci in MainWindow.hold_call)
+                        foreach (CallInfo hold_call_info in MainWindow.hold_call)
                         {
-                            if (chci.otherInfoNumber == sc.RemoteCallerNumber)
+                            if (hold_call_info.otherInfoNumber == sc.RemoteCallerNumber)
                             {
-                                p_callsInfo = chci;
+                                p_callsInfo = hold_call_info;
                             }
                         }
                         // Retrieve
