@@ -643,14 +643,14 @@ namespace cti
                 }
                 else                                                     // le numero appelé existe
                 {
-                    Call dac = dico_active_call[active_call.callId];
+                    Call existing_call = dico_active_call[active_call.callId];
 
                     // When there are active calls, none on hold, and this call has the two-button
                     // group, the call is rebuilt. A PICKED_UP call then gets the hold button back
                     // once fewer than two calls remain.
-                    if ((MainWindow.active_call.Count>0 && MainWindow.hold_call.Count == 0) && dac.g_btn_img.nb_btn == 2)
+                    if ((MainWindow.active_call.Count>0 && MainWindow.hold_call.Count == 0) && existing_call.g_btn_img.nb_btn == 2)
                     {
-                            if (dac != null) {
+                            if (existing_call != null) {
                                 grid_content.Children.Remove(dico_active_call[active_call.callId].g_btn_img.grid_content);
                                 if (active_call.state != CallInfo.State.CALLING && dico_active_call[active_call.callId].minutes != null) {
                                     grid_content.Children.Remove(dico_active_call[active_call.callId].minutes);
