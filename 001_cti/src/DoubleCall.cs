@@ -129,12 +129,12 @@ namespace cti
                 // call first appears.
                 if (!dico_double_call.ContainsKey(wait_call.callId))//Create a new contact and add it to the list, the list of the hold call will be display
                 {
-                    bool activCTI = Tools.Inst.get_telephone_activation();
+                    bool telActivation = Tools.Inst.get_telephone_activation();
 
                     // Local SIP mode tags close with the number, because on_click_close looks up
                     // the SipCall by RemoteCallerNumber. Remote mode tags it with the callId,
                     // which is cast to ulong.
-                    if (MainWindow.activCTI && activCTI)
+                    if (MainWindow.activCTI && telActivation)
                     {
                         dico_double_call.Add(wait_call.callId, new Call(wait_call.otherInfoName, wait_call.otherInfoNumber, new GroupButtonImage(new List<ButtonImage>{
                                                new ButtonImage("answer", on_click_answer, wait_call.callId),
@@ -225,9 +225,9 @@ namespace cti
 
             // The local SIP path is used only when MainWindow.activCTI and the telephone
             // activation setting are both true. Otherwise the remote server handles the call.
-            bool activCTI = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
             
-            if(MainWindow.activCTI && activCTI)
+            if(MainWindow.activCTI && telActivation)
             {
                 Console.WriteLine("Accept CTI");
                 // Before answering, every call that is not on hold is put on hold and moved from
@@ -282,9 +282,9 @@ namespace cti
         private void on_click_close(object tag)
         {
 
-            bool activCTI = Tools.Inst.get_telephone_activation();
+            bool telActivation = Tools.Inst.get_telephone_activation();
            
-            if (MainWindow.activCTI && activCTI)//Get the call with the given number
+            if (MainWindow.activCTI && telActivation)//Get the call with the given number
             {
                 // tmp is null when no call has this number.
                 SipCall tmp =  ManagePanel.amsip.sip_call_collection.FirstOrDefault(s => s.RemoteCallerNumber == (string)tag); 

@@ -128,8 +128,8 @@ namespace cti
 
             list_hold_call.ForEach(hold_call =>
             {
-                bool activCTI = Tools.Inst.get_telephone_activation();
-                object tag = (MainWindow.activCTI && activCTI) ? (object)hold_call.otherInfoNumber : hold_call.callId;
+                bool telActivation = Tools.Inst.get_telephone_activation();
+                object tag = (MainWindow.activCTI && telActivation) ? (object)hold_call.otherInfoNumber : hold_call.callId;
                 if (!dico_contact.ContainsKey(hold_call.callId))//Create a new contact and add it to the list, the list of the hold call will be display
                 {
 
@@ -152,7 +152,7 @@ namespace cti
 
                     // The button set is chosen from the global call lists at the moment the entry
                     // is created.
-                    if(MainWindow.activCTI && activCTI)
+                    if(MainWindow.activCTI && telActivation)
                     {
                         // When there is more than one call and at least one is active, retrieve
                         // and transfer are offered only while the first active call's streams run.
@@ -357,9 +357,9 @@ namespace cti
 
           // The mode check matches the one in manage_list_hold, so the tag's type follows the mode
           // in which the button was built.
-          bool activCTI = Tools.Inst.get_telephone_activation();
+          bool telActivation = Tools.Inst.get_telephone_activation();
             
-            if (MainWindow.activCTI && activCTI)
+            if (MainWindow.activCTI && telActivation)
             {
                 // In local mode the call whose number is the tag is passed. This happens only when
                 // the single call is on hold or there is more than one call.
@@ -384,11 +384,11 @@ namespace cti
         public void on_click_close(object tag)
         {
             
-          bool activCTI = Tools.Inst.get_telephone_activation();
+          bool telActivation = Tools.Inst.get_telephone_activation();
            
             // In local mode the tag is the remote number, because close buttons built for this
             // mode carry otherInfoNumber.
-            if (MainWindow.activCTI && activCTI)//Retrurn the wanted call and send it to be closed
+            if (MainWindow.activCTI && telActivation)//Retrurn the wanted call and send it to be closed
             {
                 log.Debug("(ActiveCall::on_click_close) rcClose for lineId [" + Tools.Inst.my_line_info.line_id_select + "] with call_id [" + (string)tag + "]");
 
