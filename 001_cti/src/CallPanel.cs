@@ -104,7 +104,6 @@ namespace cti
             if (active_call_display)
             {
                 active_call_display = false;
-                DoubleAnimation double_animation = new System.Windows.Media.Animation.DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(0));
                 active_call.grid_content.Visibility = Visibility.Collapsed;
                 // Removing from the end assumes nothing else appended columns after the show call.
                 grid_main.ColumnDefinitions.Remove(grid_main.ColumnDefinitions.Last());
@@ -148,7 +147,6 @@ namespace cti
             if (bookmark_display)
             {
                 bookmark_display = false;
-                DoubleAnimation double_animation = new System.Windows.Media.Animation.DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(0));
                 bookmark.grid_content.Visibility = Visibility.Collapsed;
                 grid_main.ColumnDefinitions.Remove(grid_main.ColumnDefinitions.Last());
                 grid_main.ColumnDefinitions.Remove(grid_main.ColumnDefinitions.Last());
