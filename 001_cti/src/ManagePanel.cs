@@ -199,8 +199,7 @@ namespace cti
                 // still runs without the fax number.
                 try
                 {
-                    UserEntity user = new UserEntity();
-                    user = Tools.Inst.jmcms.web_services.getUser();
+                    UserEntity user = Tools.Inst.jmcms.web_services.getUser();
                     // The string "NULL" marks that there is no fax number. When the user has none,
                     // the fax icon and label are not added.
                     string faxNumber = "NULL";
