@@ -42,12 +42,12 @@ namespace cti
                 file_ring_name = @"ringers\ring\Normal.wav";
                 // Flags are filename, loop and async: the ring repeats until StopRinging_file and
                 // the call returns at once.
-                Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000008 | 0x00000001);
+                Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), (int)(SND_FILENAME | SND_LOOP | SND_ASYNC));
             }
             else
             {
                 file_ring_name = @"ringers\ring\" + param_name + ".wav";
-                Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000008 | 0x00000001);
+                Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), (int)(SND_FILENAME | SND_LOOP | SND_ASYNC));
 
             }
         }
@@ -61,7 +61,7 @@ namespace cti
             string file_ring_name;
 
             file_ring_name = @"ringers\ringback\ringback.wav";
-            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000008 | 0x00000001);
+            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), (int)(SND_FILENAME | SND_LOOP | SND_ASYNC));
             
         }
         
@@ -77,7 +77,7 @@ namespace cti
                 return;
 
             string file_ring_name = @"ringers\ring\" + name + ".wav";
-            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000008 | 0x00000001);
+            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), (int)(SND_FILENAME | SND_LOOP | SND_ASYNC));
         }
         public static void StartBeep_file()
         {
@@ -88,7 +88,7 @@ namespace cti
             string file_ring_name;
             file_ring_name = @"ringers\hold\beep.wav";
             // No loop flag here, so the beep plays once.
-            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), 0x00020000 | 0x00000001);
+            Already_PlaySound = PlaySound(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, file_ring_name), new IntPtr(0), (int)(SND_FILENAME | SND_ASYNC));
         }
 
         public static void StopRinging_file()
