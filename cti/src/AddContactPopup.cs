@@ -186,7 +186,7 @@ namespace cti
             this.textBoxFirstname.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxFirstname.GotFocus += Text_box_firstname_GotFocus;
             this.textBoxFirstname.LostFocus += Text_box_firstname_LostFocus;
-            this.textBoxFirstname.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxFirstname.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxFirstname.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxFirstname.Margin = new Thickness(0, 10, 5, 5);
             // These MaxLength values cap user typing per field: 140 for names, company, e-mail and
@@ -200,7 +200,7 @@ namespace cti
             this.textBoxLastname.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxLastname.GotFocus += Text_box_lastname_GotFocus;
             this.textBoxLastname.LostFocus += Text_box_lastname_LostFocus;
-            this.textBoxLastname.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxLastname.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxLastname.Margin = new Thickness(0, 10, 10, 5);
             this.textBoxLastname.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxLastname.MaxLength = 140;
@@ -223,7 +223,7 @@ namespace cti
             this.textBoxLongNumber.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxLongNumber.GotFocus += Text_box_longnumber_GotFocus;
             this.textBoxLongNumber.LostFocus += Text_box_longnumber_LostFocus;
-            this.textBoxLongNumber.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxLongNumber.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxLongNumber.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxLongNumber.Margin = new Thickness(10, 10, 5, 5);
             this.textBoxLongNumber.MaxLength = 20;
@@ -234,7 +234,7 @@ namespace cti
             this.textBoxMobile.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxMobile.GotFocus += Text_box_mobile_number_GotFocus;
             this.textBoxMobile.LostFocus += Text_box_mobile_number_LostFocus;
-            this.textBoxMobile.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxMobile.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxMobile.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxMobile.Margin = new Thickness(0, 10, 5, 5);
             this.textBoxMobile.MaxLength = 20;
@@ -245,7 +245,7 @@ namespace cti
             this.textBoxFaxNumber.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxFaxNumber.GotFocus += Text_box_fax_number_GotFocus;
             this.textBoxFaxNumber.LostFocus += Text_box_fax_number_LostFocus;
-            this.textBoxFaxNumber.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxFaxNumber.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxFaxNumber.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxFaxNumber.Margin = new Thickness(0, 10, 5, 5);
             this.textBoxFaxNumber.MaxLength = 20;
@@ -256,7 +256,7 @@ namespace cti
             this.textBoxOtherNumber.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxOtherNumber.GotFocus += Text_box_other_number_GotFocus;
             this.textBoxOtherNumber.LostFocus += Text_box_other_number_LostFocus;
-            this.textBoxOtherNumber.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxOtherNumber.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxOtherNumber.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxOtherNumber.Margin = new Thickness(0, 10, 10, 5);
             this.textBoxOtherNumber.MaxLength = 20;
@@ -275,7 +275,7 @@ namespace cti
             this.textBoxMail.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxMail.GotFocus += Text_box_mail_GotFocus;
             this.textBoxMail.LostFocus += Text_box_mail_LostFocus;
-            this.textBoxMail.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxMail.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxMail.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxMail.Margin = new Thickness(10, 5, 10, 10);
             this.textBoxMail.MaxLength = 140;
@@ -286,7 +286,7 @@ namespace cti
             this.textBoxCompany.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxCompany.GotFocus += Text_box_company_GotFocus;
             this.textBoxCompany.LostFocus += Text_box_company_LostFocus;
-            this.textBoxCompany.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxCompany.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxCompany.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxCompany.Margin = new Thickness(0, 5, 10, 10);
             this.textBoxCompany.MaxLength = 140;
@@ -305,7 +305,7 @@ namespace cti
             this.textBoxWebsite.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxWebsite.GotFocus += Text_box_website_GotFocus;
             this.textBoxWebsite.LostFocus += Text_box_website_LostFocus;
-            this.textBoxWebsite.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxWebsite.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxWebsite.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxWebsite.Margin = new Thickness(10, 5, 10, 10);
             this.textBoxWebsite.MaxLength = 220;
@@ -316,7 +316,7 @@ namespace cti
             this.textBoxOtherInfo.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxOtherInfo.GotFocus += Text_box_other_information_GotFocus;
             this.textBoxOtherInfo.LostFocus += Text_box_other_information_LostFocus;
-            this.textBoxOtherInfo.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxOtherInfo.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxOtherInfo.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxOtherInfo.Margin = new Thickness(0, 5, 10, 10);
             this.textBoxOtherInfo.MaxLength = 220;
@@ -339,7 +339,7 @@ namespace cti
             this.textBoxAdress.FontSize = Tools.Inst.get_double_db(Tools.table.style, "add_contact_popup_textbox_font_size");
             this.textBoxAdress.GotFocus += Text_box_adress_GotFocus;
             this.textBoxAdress.LostFocus += Text_box_adress_LostFocus;
-            this.textBoxAdress.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxAdress.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxAdress.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxAdress.Margin = new Thickness(10, 5, 10, 10);
             this.grid_line_6.Children.Add(this.textBoxAdress);
@@ -349,7 +349,7 @@ namespace cti
             this.textBoxPostalCode.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxPostalCode.GotFocus += Text_box_postalcode_GotFocus;
             this.textBoxPostalCode.LostFocus += Text_box_postalcode_LostFocus;
-            this.textBoxPostalCode.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxPostalCode.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxPostalCode.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxPostalCode.Margin = new Thickness(0, 5, 10, 10);
             this.textBoxPostalCode.MaxLength = 15;
@@ -360,7 +360,7 @@ namespace cti
             this.textBoxCity.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
             this.textBoxCity.GotFocus += Text_box_city_GotFocus;
             this.textBoxCity.LostFocus += Text_box_city_LostFocus;
-            this.textBoxCity.Foreground = (Brush)Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
+            this.textBoxCity.Foreground = Tools.Inst.get_color_db("add_contact_popup_inactive_font_color");
             this.textBoxCity.Height = Tools.Inst.get_double_db("add_contact_popup_textbox_form");
             this.textBoxCity.Margin = new Thickness(0, 5, 10, 10);
             this.textBoxCity.MaxLength = 140;
@@ -462,7 +462,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_firstname"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -473,7 +473,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_firstname");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -481,7 +481,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_lastname"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -490,7 +490,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_lastname");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -498,7 +498,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_long_number"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -507,7 +507,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_long_number");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -515,7 +515,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_mobile"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -524,7 +524,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mobile");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -532,7 +532,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -541,7 +541,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -549,7 +549,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -558,7 +558,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -566,7 +566,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_mail"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -575,7 +575,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mail");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -583,7 +583,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_company"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -592,7 +592,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_company");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -600,7 +600,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_website"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -609,7 +609,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_website");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -617,7 +617,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_information"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -626,7 +626,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_information");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -634,7 +634,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_adress"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -643,7 +643,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_adress");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -651,7 +651,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_postal_code"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -660,7 +660,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_postal_code");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -668,7 +668,7 @@ namespace cti
         {
             if (((TextBox)sender).Text == Tools.Inst.get_string_db(Tools.table.language, "add_contact_city"))
             {
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_active_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_active_font_color");
                 ((TextBox)sender).Text = "";
             }
         }
@@ -677,7 +677,7 @@ namespace cti
             if (String.IsNullOrEmpty(((TextBox)sender).Text))
             {
                 ((TextBox)sender).Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_city");
-                ((TextBox)sender).Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+                ((TextBox)sender).Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             }
         }
 
@@ -715,29 +715,29 @@ namespace cti
             this.checkBoxShareContact.IsChecked = false;
 
             this.textBoxFirstname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_firstname");
-            this.textBoxFirstname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFirstname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLastname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_lastname");
-            this.textBoxLastname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLastname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMobile.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mobile");
-            this.textBoxMobile.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMobile.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLongNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_long_number");
-            this.textBoxLongNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLongNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxCompany.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_company");
-            this.textBoxCompany.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxCompany.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMail.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mail");
-            this.textBoxMail.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMail.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number");
-            this.textBoxOtherNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxWebsite.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_website");
-            this.textBoxWebsite.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxWebsite.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherInfo.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_information");
-            this.textBoxOtherInfo.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherInfo.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxPostalCode.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_postal_code");
-            this.textBoxPostalCode.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxPostalCode.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxFaxNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number");
-            this.textBoxFaxNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFaxNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxAdress.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_adress");
-            this.textBoxAdress.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxAdress.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
 
             this.hide();
             this.comboBoxCivility.SelectedIndex = 0;
@@ -973,31 +973,31 @@ namespace cti
         {
             setErrorMessage("", false);
             this.textBoxFirstname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_firstname");
-            this.textBoxFirstname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFirstname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLastname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_lastname");
-            this.textBoxLastname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLastname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMobile.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mobile");
-            this.textBoxMobile.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMobile.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLongNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_long_number");
-            this.textBoxLongNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLongNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxCompany.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_company");
-            this.textBoxCompany.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxCompany.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMail.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mail");
-            this.textBoxMail.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMail.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number");
-            this.textBoxOtherNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxWebsite.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_website");
-            this.textBoxWebsite.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxWebsite.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherInfo.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_information");
-            this.textBoxOtherInfo.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherInfo.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxPostalCode.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_postal_code");
-            this.textBoxPostalCode.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxPostalCode.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxFaxNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number");
-            this.textBoxFaxNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFaxNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxAdress.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_adress");
-            this.textBoxAdress.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxAdress.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxCity.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_city");
-            this.textBoxCity.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxCity.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
 
             // The background is made visible only on the transition from hidden to shown. Repeated
             // calls just re-run the field reset.
@@ -1018,31 +1018,31 @@ namespace cti
         {
             setErrorMessage("", false);
             this.textBoxFirstname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_firstname");
-            this.textBoxFirstname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFirstname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLastname.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_lastname");
-            this.textBoxLastname.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLastname.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMobile.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mobile");
-            this.textBoxMobile.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMobile.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxLongNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_long_number");
-            this.textBoxLongNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxLongNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxCompany.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_company");
-            this.textBoxCompany.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxCompany.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxMail.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_mail");
-            this.textBoxMail.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxMail.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_number");
-            this.textBoxOtherNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxWebsite.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_website");
-            this.textBoxWebsite.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxWebsite.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxOtherInfo.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_other_information");
-            this.textBoxOtherInfo.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxOtherInfo.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxPostalCode.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_postal_code");
-            this.textBoxPostalCode.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxPostalCode.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxFaxNumber.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_fax_number");
-            this.textBoxFaxNumber.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxFaxNumber.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxAdress.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_adress");
-            this.textBoxAdress.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxAdress.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
             this.textBoxCity.Text = Tools.Inst.get_string_db(Tools.table.language, "add_contact_city");
-            this.textBoxCity.Foreground = (Brush)Tools.Inst.get_color_db("search_text_box_inactive_font_color");
+            this.textBoxCity.Foreground = Tools.Inst.get_color_db("search_text_box_inactive_font_color");
 
             if (!this.is_show)
             {

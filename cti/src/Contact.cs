@@ -139,7 +139,7 @@ namespace cti
         }
         private void Grid_MouseEnter(object sender, MouseEventArgs e)
         {
-            ((Grid)sender).Background = (Brush)cti.Tools.Inst.get_color_db("contact_grid_hover_color");
+            ((Grid)sender).Background = cti.Tools.Inst.get_color_db("contact_grid_hover_color");
         }
         private void Grid_MouseLeave(object sender, MouseEventArgs e)
         {
