@@ -44,7 +44,7 @@ namespace cti
             grid_content.ColumnDefinitions.Add(col_3);
 
             separator = new Grid();
-            separator.Background = (System.Windows.Media.Brush)cti.Tools.Inst.get_color_db("contact_separator_color");
+            separator.Background = cti.Tools.Inst.get_color_db("contact_separator_color");
             // Spans all three columns so the separator runs the full width of the row.
             Grid.SetColumnSpan(separator, 3);
             Grid.SetRow(separator, 1);
@@ -100,7 +100,7 @@ namespace cti
             grid_content.ColumnDefinitions.Add(col_3);
 
             separator = new Grid();
-            separator.Background = (System.Windows.Media.Brush)cti.Tools.Inst.get_color_db("contact_separator_color");
+            separator.Background = cti.Tools.Inst.get_color_db("contact_separator_color");
             Grid.SetColumnSpan(separator, 3);
             Grid.SetRow(separator, 1);
             grid_content.Children.Add(separator);
