@@ -459,7 +459,6 @@ namespace cti
                         if (Tools.Inst.jmcms.IsConnected() )
                         {
                             log.Debug("( DialPanel::action_call) Mylineid [" + Tools.Inst.my_line_info.full_line_id_select + "] dest phonenumber [" + num + "]");
-                            MainWindow parent = (MainWindow)Application.Current.MainWindow;
 
 
                             Tools.Inst.jmcms.rcDial(Tools.Inst.my_line_info.line_id_select, num);
@@ -516,7 +515,6 @@ namespace cti
                         if (Tools.Inst.jmcms.IsConnected() )
                         {
                             log.Debug("( DialPanel::answer_call) Mylineid [" + Tools.Inst.my_line_info.full_line_id_select + "]");
-                            MainWindow parent = (MainWindow)Application.Current.MainWindow;
                             Tools.Inst.jmcms.rcAnswer(Tools.Inst.my_line_info.line_id_select);
 
                         }

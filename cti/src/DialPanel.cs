@@ -240,7 +240,6 @@ namespace cti
                         if (for_panel)
                         {
                              log.Debug("( DialPanel::action_call) Mylineid [" + Tools.Inst.my_line_info.full_line_id_select + "] dest phonenumber [" + num + "]");
-                            MainWindow window = (MainWindow)System.Windows.Application.Current.MainWindow;
                             Tools.Inst.jmcms.rcDial(Tools.Inst.my_line_info.line_id_select, num);
                         }
                         else
