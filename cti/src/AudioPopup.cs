@@ -22,7 +22,7 @@ namespace cti
 
 
         private Rectangle rectangleTitle;
-        private TextBlock textBlockAddContact;
+        private TextBlock textBlockTitle;
         private TextBlock textBlockAudioOut;
         private ComboBox comboBoxAudioOut;
         private TextBlock textBlockAudioIn;
@@ -41,7 +41,7 @@ namespace cti
             grid_line_1 = new Grid();
             grid_line_2 = new Grid();
             rectangleTitle = new Rectangle();
-            textBlockAddContact = new TextBlock();
+            textBlockTitle = new TextBlock();
             textBlockAudioOut = new TextBlock();
             comboBoxAudioOut = new ComboBox();
             textBlockAudioIn = new TextBlock();
@@ -72,16 +72,16 @@ namespace cti
             Grid.SetRow(rectangleTitle, 0);
             grid_form.Children.Add(rectangleTitle);
 
-            //textBlockAddContact
+            //textBlockTitle
 
 
-            textBlockAddContact.Text = "Paramètres Audios";
-            textBlockAddContact.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
-            textBlockAddContact.VerticalAlignment = VerticalAlignment.Center;
+            textBlockTitle.Text = "Paramètres Audios";
+            textBlockTitle.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
+            textBlockTitle.VerticalAlignment = VerticalAlignment.Center;
 
-            textBlockAddContact.Margin = new Thickness(30, 0, 0, 0);
-            Grid.SetRow(textBlockAddContact, 0);
-            grid_form.Children.Add(textBlockAddContact);
+            textBlockTitle.Margin = new Thickness(30, 0, 0, 0);
+            Grid.SetRow(textBlockTitle, 0);
+            grid_form.Children.Add(textBlockTitle);
 
             // grid_user_info.RowDefinitions
             grid_user_info.RowDefinitions.Add(new RowDefinition());
@@ -278,7 +278,7 @@ namespace cti
             // setErrorMessage("", false) has run, as it does in show() and before saving.
             textBlockError.Visibility = Visibility.Visible;
             textBlockError.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size") * Tools.Inst.get_zoom();
-            textBlockAddContact.FontSize = Tools.Inst.get_double_db("add_contact_popup_font_size") * Tools.Inst.get_zoom();
+            textBlockTitle.FontSize = Tools.Inst.get_double_db("add_contact_popup_font_size") * Tools.Inst.get_zoom();
         }
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)

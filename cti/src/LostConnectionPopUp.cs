@@ -22,8 +22,8 @@ namespace cti
 
         Rectangle rectangle_title;
 
-        TextBlock textblock_add_contact;
-        TextBlock textblock_share_contact;
+        TextBlock textblock_title;
+        TextBlock textblock_message;
 
         CheckBox checkbox_share_contact;
         TextBlock textblock_error;
@@ -38,12 +38,12 @@ namespace cti
             grid_line_0 = new Grid();
             grid_line_1 = new Grid();
 
-            textblock_share_contact = new TextBlock();
+            textblock_message = new TextBlock();
 
             rectangle_title = new Rectangle();
 
-            textblock_add_contact = new TextBlock();
-            textblock_share_contact = new TextBlock();
+            textblock_title = new TextBlock();
+            textblock_message = new TextBlock();
 
             checkbox_share_contact = new CheckBox();
 
@@ -69,13 +69,13 @@ namespace cti
             Grid.SetRow(rectangle_title, 0);
             grid_form.Children.Add(rectangle_title);
 
-            textblock_add_contact.Text = "Problème de Réseau";
-            textblock_add_contact.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
-            textblock_add_contact.VerticalAlignment = VerticalAlignment.Center;
-            textblock_add_contact.Margin = new Thickness(30, 0, 0, 0);
+            textblock_title.Text = "Problème de Réseau";
+            textblock_title.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#78b957");
+            textblock_title.VerticalAlignment = VerticalAlignment.Center;
+            textblock_title.Margin = new Thickness(30, 0, 0, 0);
 
-            Grid.SetRow(textblock_add_contact, 0);
-            grid_form.Children.Add(textblock_add_contact);
+            Grid.SetRow(textblock_title, 0);
+            grid_form.Children.Add(textblock_title);
 
             grid_user_info.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#f6f6f6");
             grid_user_info.Margin = new Thickness(20, 0, 10, 0);
@@ -85,12 +85,12 @@ namespace cti
 
             grid_line_0.ColumnDefinitions.Add(new ColumnDefinition());
 
-            textblock_share_contact.Text = "Vous avez perdu votre connexion internet, reconnexion en cours ...";
-            textblock_share_contact.Margin = new Thickness(10, 0, 0, 10);
-            textblock_share_contact.VerticalAlignment = VerticalAlignment.Center;
-            textblock_share_contact.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
-            grid_line_0.Children.Add(textblock_share_contact);
-            Grid.SetColumn(textblock_share_contact, 0);
+            textblock_message.Text = "Vous avez perdu votre connexion internet, reconnexion en cours ...";
+            textblock_message.Margin = new Thickness(10, 0, 0, 10);
+            textblock_message.VerticalAlignment = VerticalAlignment.Center;
+            textblock_message.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size");
+            grid_line_0.Children.Add(textblock_message);
+            Grid.SetColumn(textblock_message, 0);
 
             Grid.SetRow(grid_line_0, 0);
             grid_user_info.Children.Add(grid_line_0);
@@ -126,7 +126,7 @@ namespace cti
             grid_content.Width = 600 * Tools.Inst.get_zoom();
             textblock_error.Visibility = Visibility.Visible;
             textblock_error.FontSize = Tools.Inst.get_double_db("add_contact_popup_textbox_font_size") * Tools.Inst.get_zoom();
-            textblock_add_contact.FontSize = Tools.Inst.get_double_db("add_contact_popup_font_size") * Tools.Inst.get_zoom();
+            textblock_title.FontSize = Tools.Inst.get_double_db("add_contact_popup_font_size") * Tools.Inst.get_zoom();
         }
 
         private void buttonCancel_Click(Object sender, RoutedEventArgs e)
