@@ -28,10 +28,10 @@ namespace cti
 
         public Grid _grid_content, _grid_content_left, _grid_content_right;
         public TabPanel _tab_panel;
-        private TextBlock title_tab_incoming_call;
+        private TextBlock title_tab_incoming_fax;
         private SortBar sort_bar_incoming_fax;
         private ListVirtual lst_virtual_inc;
-        private TextBlock title_tab_outgoing_call;
+        private TextBlock title_tab_outgoing_fax;
         private SortBar sort_bar_outgoing_fax;
         private ListVirtual lst_virtual_out;
         public MenuLeft.Tab tab;
@@ -635,8 +635,8 @@ namespace cti
             public List<Col> col_sort_bar = new List<Col>();
             private List<FaxIncoming> lst_incoming_fax;
             private List<FaxOutgoing> lst_outgoing_fax;
-            private ListVirtual stack_incoming_call;
-            private ListVirtual stack_outgoing_call;
+            private ListVirtual stack_incoming_fax;
+            private ListVirtual stack_outgoing_fax;
             bool for_incoming;
             public FaxPanel faxpanel;
 
@@ -648,7 +648,7 @@ namespace cti
             {
                 for_incoming = _for_incoming;
                 lst_incoming_fax = _lst_incoming_fax;
-                stack_incoming_call = _stack_incoming_fax;
+                stack_incoming_fax = _stack_incoming_fax;
                 faxpanel = _faxpanel;
 
 
@@ -673,7 +673,7 @@ namespace cti
             {
                 for_incoming = _for_incoming;
                 lst_outgoing_fax = _lst_outgoing_fax;
-                stack_outgoing_call = _stack_outgoing_fax;
+                stack_outgoing_fax = _stack_outgoing_fax;
 
                 name = new List<string>
                 {
@@ -728,19 +728,19 @@ namespace cti
             public void refresh_outgoing_fax()
             {
                 List<Grid> lst_tmp = new List<Grid>();
-                stack_outgoing_call.clear();
+                stack_outgoing_fax.clear();
                 lst_outgoing_fax.ForEach(item => { lst_tmp.Add(item.grid_content); });
 
-                stack_outgoing_call.init(lst_tmp);
+                stack_outgoing_fax.init(lst_tmp);
             }
 
             public void refresh_incoming_fax()
             {
                 List<Grid> lst_tmp = new List<Grid>();
-                stack_incoming_call.clear();
+                stack_incoming_fax.clear();
                 lst_incoming_fax.ForEach(item => { lst_tmp.Add(item.grid_content); });
 
-                stack_incoming_call.init(lst_tmp);
+                stack_incoming_fax.init(lst_tmp);
             }
 
             /// <summary>
@@ -1197,12 +1197,12 @@ namespace cti
         {
             Grid grid = new Grid();
 
-            title_tab_incoming_call = new TextBlock();
-            title_tab_incoming_call.HorizontalAlignment = HorizontalAlignment.Center;
-            title_tab_incoming_call.VerticalAlignment = VerticalAlignment.Center;
-            title_tab_incoming_call.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
-            title_tab_incoming_call.Text = Tools.Inst.get_string_db(Tools.table.language, "fax_incoming_title_tab");
-            grid.Children.Add(title_tab_incoming_call);
+            title_tab_incoming_fax = new TextBlock();
+            title_tab_incoming_fax.HorizontalAlignment = HorizontalAlignment.Center;
+            title_tab_incoming_fax.VerticalAlignment = VerticalAlignment.Center;
+            title_tab_incoming_fax.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
+            title_tab_incoming_fax.Text = Tools.Inst.get_string_db(Tools.table.language, "fax_incoming_title_tab");
+            grid.Children.Add(title_tab_incoming_fax);
 
             grid_content_left = new Grid();
             grid_content_left.RowDefinitions.Add(new RowDefinition());
@@ -1234,12 +1234,12 @@ namespace cti
         {
             Grid grid = new Grid();
 
-            title_tab_outgoing_call = new TextBlock();
-            title_tab_outgoing_call.HorizontalAlignment = HorizontalAlignment.Center;
-            title_tab_outgoing_call.VerticalAlignment = VerticalAlignment.Center;
-            title_tab_outgoing_call.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
-            title_tab_outgoing_call.Text = Tools.Inst.get_string_db(Tools.table.language, "fax_outgoing_title_tab");
-            grid.Children.Add(title_tab_outgoing_call);
+            title_tab_outgoing_fax = new TextBlock();
+            title_tab_outgoing_fax.HorizontalAlignment = HorizontalAlignment.Center;
+            title_tab_outgoing_fax.VerticalAlignment = VerticalAlignment.Center;
+            title_tab_outgoing_fax.Foreground = Tools.Inst.get_color_db("divert_popup_tab_text_color");
+            title_tab_outgoing_fax.Text = Tools.Inst.get_string_db(Tools.table.language, "fax_outgoing_title_tab");
+            grid.Children.Add(title_tab_outgoing_fax);
 
             grid_content_right = new Grid();
             grid_content_right.RowDefinitions.Add(new RowDefinition());
@@ -1300,8 +1300,8 @@ namespace cti
         /// </summary>
         public void resize()
         {
-            title_tab_outgoing_call.FontSize = Tools.Inst.get_double_db("tab_panel_title_font_size") * Tools.Inst.get_zoom();
-            title_tab_incoming_call.FontSize = Tools.Inst.get_double_db("tab_panel_title_font_size") * Tools.Inst.get_zoom();
+            title_tab_outgoing_fax.FontSize = Tools.Inst.get_double_db("tab_panel_title_font_size") * Tools.Inst.get_zoom();
+            title_tab_incoming_fax.FontSize = Tools.Inst.get_double_db("tab_panel_title_font_size") * Tools.Inst.get_zoom();
             grid_content_left.RowDefinitions.ElementAt(0).Height = new GridLength(Tools.Inst.get_double_db("fax_history_panel_sort_bar_height") * Tools.Inst.get_zoom(), GridUnitType.Pixel);
             grid_content_right.RowDefinitions.ElementAt(0).Height = new GridLength(Tools.Inst.get_double_db("fax_history_panel_sort_bar_height") * Tools.Inst.get_zoom(), GridUnitType.Pixel);
             lst_incoming_fax.ForEach(item => item.resize());
